@@ -1,0 +1,10 @@
+namespace VelraDor.Interfaces
+{
+	/// <summary>
+	/// Migrate returns the record moved to the next version.
+	/// </summary>
+	public interface IRecordVersion
+	{
+		IRecordVersion Migrate();
+	}
+}

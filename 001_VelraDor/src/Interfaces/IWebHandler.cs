@@ -1,0 +1,11 @@
+namespace VelraDor.Interfaces
+{
+	/// <summary>
+	/// Platform browser actions.
+	/// </summary>
+	public interface IWebHandler
+	{
+		void ClearCookies();
+		void LaunchUrlInDeviceBrowser(string url);
+	}
+}
