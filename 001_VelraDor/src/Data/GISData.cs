@@ -13,7 +13,7 @@ namespace VelraDor.Data
 {
     public class GISData
     {
-        private static string _LocationServiceEndpoint = @"https://webgis.dor.wa.gov/WebAPI/";
+        private static string _LocationServiceEndpoint = Environment.GetEnvironmentVariable("VELRADOR_RATE_ENDPOINT") ?? @"https://webgis.dor.wa.gov/WebAPI/";
 
         public Location CurrentLocation = new Location();
 

@@ -158,7 +158,7 @@ namespace VelraDor.Data
 		#endregion
 
 		#region AppServices Service Methods
-		static string _Endpoint = "https://webgis.agency.example/WebAPI/Status.aspx";
+		static string _Endpoint = Environment.GetEnvironmentVariable("VELRADOR_STATUS_ENDPOINT") ?? "https://webgis.agency.example/WebAPI/Status.aspx";
 		private static readonly TimeSpan _EndpointTimeout = new TimeSpan(0, 1, 0);
 
 		/// <summary>
@@ -183,7 +183,7 @@ namespace VelraDor.Data
 				try
 				{
 					App.Log(">>>>> Xamarin.ServiceAlerts.Call(ServiceID: " + sid + ")");
-					string endpointUri = _Endpoint + "?Action=Startup&ID = " + WebUtility.UrlEncode(sid);
+					string endpointUri = _Endpoint + "?Action=Startup&ID=" + WebUtility.UrlEncode(sid);
 					// Device details are sent only on the first run, when they were not yet
 					// stored.
 					if (isInstall)
@@ -360,7 +360,7 @@ namespace VelraDor.Data
 		}
 
 		/// <summary>
-		/// Unknown commands are ignored without error.
+		/// Run by the map page for the stored service action; unknown commands are ignored without error.
 		/// </summary>
 		public static void RunCommand(String command)
 		{

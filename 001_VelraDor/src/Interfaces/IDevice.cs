@@ -7,6 +7,12 @@ namespace VelraDor.Interfaces
 	public delegate void OrientationChanged(int newOrientation);
 	public delegate void BackButtonPressed();
 
+	public static class Orientations
+	{
+		public const int Portrait = 1;
+		public const int Landscape = 2;
+	}
+
 	/// <summary>
 	/// Interface for IDevice
 	/// </summary>

@@ -4,8 +4,6 @@ using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using VelraDor.Data;
-using VelraDor.Entities;
-using VelraDor.Enums;
 using VelraDor.Interfaces;
 
 namespace VelraDor.Pages

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using VelraDor.Base;
 using VelraDor.Data;
 using VelraDor.Interfaces;
 

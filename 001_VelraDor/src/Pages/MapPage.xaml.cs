@@ -128,6 +128,10 @@ namespace VelraDor.Pages
 
 		private void _PerformService ()
 		{
+			// A stored service action (EnableMap / DisableMap) is run before the cover is decided.
+			if (ServiceManager.CurrentServiceAction != null)
+				ServiceManager.RunCommand (ServiceManager.CurrentServiceAction.Value.Command);
+
 			// When the service turns the map off, a grey cover hides it along with the map-type
 			// toggle, and its text is set only if a non-empty notice was sent.
 			if (ServiceManager.MapEnabled == false)

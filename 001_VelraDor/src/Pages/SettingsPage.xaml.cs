@@ -236,7 +236,7 @@ namespace VelraDor.Pages
             _LayoutElements(App.Device.Orientation, App.Device.Density);
         }
 
-        private void _HelpTapped(object sender)
+        private void _HelpTapped(object sender, EventArgs e)
         {
             // The two null arguments and the single "Ok" give a popup with one button.
             App.Popup.Show("Service Alerts", "Service alerts are notifications regarding changes or disruptions to service.", null, null, "Ok");

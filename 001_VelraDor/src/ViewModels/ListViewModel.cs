@@ -17,6 +17,8 @@ using VelraDor.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
+using Location = VelraDor.Data.Location;
+
 namespace VelraDor.ViewModels
 {
     /// <summary>
