@@ -39,7 +39,7 @@ namespace VelraDor.Droid {
         /// Set in OnCreate and read by the dialog and device services; it is null until this
         /// activity has been created.
         /// </summary>
-        public static Activity Instance;
+        public static MainActivity Instance;
         public static Typeface AppFont;
         public static Typeface AppFontBold;
 
@@ -89,7 +89,7 @@ namespace VelraDor.Droid {
                 case Android.Resource.Id.Home:
                     // The toolbar home button is reported as a back press, and the base handling
                     // still runs afterwards.
-                    OnBackButtonPressed?.Invoke();
+                    App.Device.OnBackButtonPressed?.Invoke();
                     break;
             }
             return base.OnOptionsItemSelected(item);
@@ -99,13 +99,16 @@ namespace VelraDor.Droid {
             // The base back handling runs first, so subscribers are notified after navigation has
             // already happened.
             base.OnBackPressed();
-            OnBackButtonPressed?.Invoke();
+            App.Device.OnBackButtonPressed?.Invoke();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults) {
             // Essentials must see permission results or its pending permission requests never
             // complete.
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            if (requestCode == (int)PermissionCallbackID.Storage)
+                OnStoragePermissionResult?.Invoke(new PermissionResultArg(grantResults[0] == Android.Content.PM.Permission.Granted,
+                    grantResults[0] != Android.Content.PM.Permission.Granted && !ShouldShowRequestPermissionRationale(permissions[0])));
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 

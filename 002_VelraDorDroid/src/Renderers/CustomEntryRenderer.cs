@@ -11,6 +11,7 @@ using VelraDor.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(VelraDor.Controls.CustomEntry), typeof(VelraDor.Droid.Renderers.CustomEntryRenderer))]
 namespace VelraDor.Droid.Renderers
 {
     /// <summary>

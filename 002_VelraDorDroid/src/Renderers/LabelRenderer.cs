@@ -1,6 +1,7 @@
 using Android.Content;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Label), typeof(VelraDor.Droid.Renderers.LabelRenderer))]
 namespace  VelraDor.Droid.Renderers
 {
     /// <summary>

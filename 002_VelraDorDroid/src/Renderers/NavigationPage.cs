@@ -8,6 +8,7 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(VelraDor.Droid.Renderers.NavigationPage))]
 namespace VelraDor.Droid.Renderers
 {
 	/// <summary>

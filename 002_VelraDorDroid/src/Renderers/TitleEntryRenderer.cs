@@ -3,6 +3,7 @@ using Xamarin.Forms.Platform.Android;
 
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(VelraDor.Controls.TitleEntry), typeof(VelraDor.Droid.Renderers.TitleEntryRenderer))]
 namespace VelraDor.Droid.Renderers
 {
 	// Used To Set Up The Custom Font Used In The Application

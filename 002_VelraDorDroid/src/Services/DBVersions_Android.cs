@@ -2,6 +2,7 @@ using System.Reflection;
 
 using VelraDor.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.DBVersions_Android))]
 namespace VelraDor.Droid.Services {
     /// <summary>
     /// Version classes are located by name, so each schema order n needs a class named DBVersion

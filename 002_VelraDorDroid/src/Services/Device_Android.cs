@@ -15,6 +15,7 @@ using Xamarin.Forms.Platform.Android;
 
 using VelraDor.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.Device_Android))]
 namespace VelraDor.Droid.Services {
     /// <summary>
     /// Reports device, screen and OS details; most members read MainActivity.Instance, so they need

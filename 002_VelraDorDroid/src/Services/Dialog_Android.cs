@@ -12,6 +12,7 @@ using AndroidX.AppCompat.Widget;
 
 using VelraDor.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.Dialog_Android))]
 namespace VelraDor.Droid.Services {
     /// <summary>
     /// Shows styled alert dialogs whose result is returned as the string "true", "false" or

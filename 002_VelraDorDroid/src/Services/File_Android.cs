@@ -16,6 +16,7 @@ using Android.Provider;
 using VelraDor.Interfaces;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.File_Android))]
 namespace VelraDor.Droid.Services
 {
     /// <summary>

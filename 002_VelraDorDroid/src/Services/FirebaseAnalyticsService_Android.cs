@@ -4,6 +4,7 @@ using Firebase.Analytics;
 
 using VelraDor.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.FirebaseAnalyticsService_Android))]
 namespace VelraDor.Droid.Services {
     internal class FirebaseAnalyticsService_Android : IFirebaseAnalyticsService {
         public FirebaseAnalyticsService_Android() {

@@ -12,6 +12,7 @@ using VelraDor.Interfaces;
 using VelraDor.Data;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.Sharing_Android))]
 namespace VelraDor.Droid.Services
 {
     public class Sharing_Android : Java.Lang.Object, VelraDor.Interfaces.ISharing

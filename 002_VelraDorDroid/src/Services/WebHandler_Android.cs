@@ -5,6 +5,7 @@ using Android.Webkit;
 
 using VelraDor.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VelraDor.Droid.Services.WebHandler_Android))]
 namespace VelraDor.Droid.Services {
     public class WebHandler_Android : IWebHandler {
         public WebHandler_Android() { }

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using Xunit;
+using StandIn;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VelraDor.Tests
+{
+	// Starts the app as the launcher does, on a fresh stand-in device folder, pointed at the rate and
+	// status service replacement on a free loopback port.
+	public sealed class AppHost : IDisposable
+	{
+		public static readonly RateService.Server Service = StartService();
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "velrador-test-" + Guid.NewGuid().ToString("N"));
+		public string Screen { get; private set; }
+
+		static RateService.Server StartService()
+		{
+			var service = new RateService.Server(0);
+			service.Start();
+			Environment.SetEnvironmentVariable("VELRADOR_RATE_ENDPOINT", $"http://127.0.0.1:{service.Port}/WebAPI/");
+			Environment.SetEnvironmentVariable("VELRADOR_STATUS_ENDPOINT", $"http://127.0.0.1:{service.Port}/WebAPI/Status.aspx");
+			return service;
+		}
+
+		public AppHost(string statusFile = null, string position = null)
+		{
+			Service.StatusFile = statusFile == null ? null : Path.Combine(AppContext.BaseDirectory, statusFile);
+			Environment.SetEnvironmentVariable("VELRADOR_DEVICE_POSITION", position);
+			Environment.SetEnvironmentVariable("VELRADOR_DEVICE_DIR", Dir);
+		}
+
+		public string Data(string path) => Path.Combine(Dir, "data", path);
+
+		public AppHost Start()
+		{
+			Device.Start(typeof(VelraDor.Droid.MainActivity).Assembly);
+			Screen = Device.Screen();
+			return this;
+		}
+
+		// Runs each command as the launcher does and keeps the last screen.
+		public string Run(params string[] commands)
+		{
+			foreach (string command in commands)
+			{
+				Screen = Device.Run(command);
+				Assert.False(Screen.StartsWith("! "), command + " -> " + Screen);
+			}
+			return Screen;
+		}
+
+		public void Quit()
+		{
+			if (Device.Running) Device.Quit();
+		}
+
+		public void Dispose()
+		{
+			Quit();
+			try { Directory.Delete(Dir, true); } catch (IOException) { }
+		}
+	}
+}
