@@ -47,7 +47,8 @@ namespace Android.App
 		protected virtual void OnDestroy() { }
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
-		public virtual void OnConfigurationChanged(Configuration newConfig) { }
+		// The configuration the activity hands on here is the one its resources keep (text sizes follow its font scale).
+		public virtual void OnConfigurationChanged(Configuration newConfig) => Resources.Configuration.FontScale = newConfig.FontScale;
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 		public virtual void OnBackPressed() => Finish();
 

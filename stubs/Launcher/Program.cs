@@ -1,6 +1,6 @@
 // Stand-in for the device's launcher and screen: starts the app's launcher activity, prints the
 // screen, then reads one command a line (tap NAME [ROW], type NAME TEXT, done NAME, press BUTTON,
-// back, rotate, quit) and prints the screen after each; quit or the end of input closes the app.
+// back, rotate, fontscale SCALE, quit) and prints the screen after each; quit or the end of input closes the app.
 using System;
 using StandIn;
 

@@ -2,6 +2,7 @@
 // HTTP/1.1 on 127.0.0.1, matched by the path's last segment: AddressRates.aspx and LatLongRates.aspx look up
 // places.xml and answer the XML that GISData.ParseResponseXML reads; Status.aspx answers Action=Startup with the
 // status file (the <message><status> shape ServiceManager.Startup reads) and records Action=Event calls.
+// Delay and Failure make the rate lookups slow or failing (--delay ms, --fail status).
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -26,6 +27,9 @@ public class Server : IDisposable
 
 	/// <summary>Status file served for Action=Startup; null answers an empty status.</summary>
 	public string StatusFile { get; set; }
+	/// <summary>Milliseconds a rate lookup waits before answering; Failure, when not 0, is the HTTP status it answers instead.</summary>
+	public int Delay { get; set; }
+	public int Failure { get; set; }
 	/// <summary>The bound port (useful with port 0), once started.</summary>
 	public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 	/// <summary>Raw query strings of the Action=Event calls received, oldest first.</summary>
@@ -84,7 +88,9 @@ public class Server : IDisposable
 			if (e > 0) q[WebUtility.UrlDecode(part[..e])] = WebUtility.UrlDecode(part[(e + 1)..]);
 		}
 		string Get(string key) => q.TryGetValue(key, out string v) ? v : "";
-		switch (path[(path.LastIndexOf('/') + 1)..].ToLowerInvariant())
+		string name = path[(path.LastIndexOf('/') + 1)..].ToLowerInvariant();
+		if (name.EndsWith("rates.aspx")) { Thread.Sleep(Delay); if (Failure != 0) return (Failure, ""); }
+		switch (name)
 		{
 			case "addressrates.aspx": return (200, _Address(Get("addr"), Get("city"), Get("zip")).ToString());
 			case "latlongrates.aspx": return (200, _Position(Get("latitude"), Get("longitude")).ToString());
@@ -164,11 +170,13 @@ static class Program
 {
 	static void Main(string[] args)
 	{
-		int port = 5080; string status = null;
+		int port = 5080, delay = 0, fail = 0; string status = null;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 			if (args[i] == "--port") port = int.Parse(args[i + 1]);
 			else if (args[i] == "--status") status = args[i + 1];
-		var server = new Server(port, status);
+			else if (args[i] == "--delay") delay = int.Parse(args[i + 1]);
+			else if (args[i] == "--fail") fail = int.Parse(args[i + 1]);
+		var server = new Server(port, status) { Delay = delay, Failure = fail };
 		server.Start();
 		Console.WriteLine($"RateService on http://127.0.0.1:{server.Port}/ (status file: {status ?? "none"}); Ctrl+C stops");
 		Thread.Sleep(Timeout.Infinite);

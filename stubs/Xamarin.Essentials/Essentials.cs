@@ -55,10 +55,11 @@ namespace Xamarin.Essentials
 
 	public static class Geolocation
 	{
-		static Location _LastKnown;
+		static (string Device, Location Fix) _LastKnown;
 
-		// The last fix that GetLocationAsync obtained, as a device caches it.
-		public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(_LastKnown);
+		// The last fix that GetLocationAsync obtained, as a device caches it (each device folder its own).
+		public static Task<Location> GetLastKnownLocationAsync() =>
+			Task.FromResult(_LastKnown.Device == Environment.GetEnvironmentVariable("VELRADOR_DEVICE_DIR") ? _LastKnown.Fix : null);
 
 		// A fresh fix from the device's position setting; no setting means no fix.
 		public static Task<Location> GetLocationAsync(GeolocationRequest request)
@@ -67,8 +68,8 @@ namespace Xamarin.Essentials
 			if (string.IsNullOrWhiteSpace(setting))
 				return Task.FromResult<Location>(null);
 			string[] parts = setting.Split(',');
-			_LastKnown = new Location(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
-			return Task.FromResult(_LastKnown);
+			_LastKnown = (Environment.GetEnvironmentVariable("VELRADOR_DEVICE_DIR"), new Location(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture)));
+			return Task.FromResult(_LastKnown.Fix);
 		}
 	}
 

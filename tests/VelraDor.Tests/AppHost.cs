@@ -15,6 +15,10 @@ namespace VelraDor.Tests
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "velrador-test-" + Guid.NewGuid().ToString("N"));
 		public string Screen { get; private set; }
 
+		// Before any test touches the app's classes, whose endpoints are read once per process.
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void Initialize() => _ = Service;
+
 		static RateService.Server StartService()
 		{
 			var service = new RateService.Server(0);

@@ -55,9 +55,9 @@ namespace VelraDor.Pages
 			Analytics.TrackPage("About", "AboutPage");
 			base.OnAppearing();
 
-			// Unwire Events
-			App.Device.OnOrientationChanged -= _OnDeviceRotated;
-			App.Device.OnBackButtonPressed -= _OnBackButtonPressed;
+			// Wire Events
+			App.Device.OnOrientationChanged += _OnDeviceRotated;
+			App.Device.OnBackButtonPressed += _OnBackButtonPressed;
 
 			// Set Element Layout
 			if (Device.RuntimePlatform == Device.iOS
@@ -142,10 +142,6 @@ namespace VelraDor.Pages
 			// first size change.
 			if (Device.RuntimePlatform == Device.Android)
 				SizeChanged += _OnSizeChanged;
-
-			// Wire Events
-			App.Device.OnOrientationChanged = _OnDeviceRotated;
-			App.Device.OnBackButtonPressed = _OnBackButtonPressed;
 
 			tapWebBackButton.Command = new Command(NavigateBack);
 			tapWebForwardButton.Command = new Command(NavigateForward);

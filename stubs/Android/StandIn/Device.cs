@@ -3,7 +3,7 @@
 // own activities, and shows over the page what Android would: dialogs, permission prompts and the
 // other apps that intents leaving the app open (one mail app, a browser, settings, the chooser).
 // Screen() prints the page (from the Forms stand-in) and what lies over it; Run() takes one command:
-// tap NAME [ROW], type NAME TEXT, done NAME, press BUTTON, back, rotate, quit.
+// tap NAME [ROW], type NAME TEXT, done NAME, press BUTTON, back, rotate, fontscale SCALE, quit.
 using System;
 using System.Globalization;
 using System.Collections.Generic;
@@ -46,6 +46,8 @@ namespace StandIn
 			Head = head;
 			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = DeviceSettings.Locale;
 			DeviceSettings.AppDir = Path.GetDirectoryName(head.Location);
+			// The app's Personal folder is its files/ folder, as on Android (.NET on Unix reads this variable).
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(DeviceSettings.DataDir, "files"));
 			if (!_Hooked)
 			{
 				_Hooked = true;
@@ -124,6 +126,13 @@ namespace StandIn
 					return null;
 				case "rotate":
 					Rotate();
+					return null;
+				case "fontscale": // the font size is changed in the device's settings
+					if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float scale)) return "fontscale SCALE";
+					Resources.System.Configuration.FontScale = scale;
+					foreach (var activity in _Activities.ToList())
+						if (Info(activity).ConfigurationChanges.HasFlag(ConfigChanges.FontScale))
+							activity.OnConfigurationChanged(new Configuration(Resources.System.Configuration));
 					return null;
 				case "quit":
 					QuitNow();
