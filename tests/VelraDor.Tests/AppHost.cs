@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using SQLite;
 using Xunit;
 using StandIn;
 
@@ -64,6 +66,28 @@ namespace VelraDor.Tests
 		{
 			Quit();
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
+		}
+	}
+
+	// The steps several tests take through the app.
+	static class AppSteps
+	{
+		public static string AddressLookup(this AppHost host, string street, string city, string zip) =>
+			host.Run("tap lblAddressTab", "type txtStreet " + street, "type txtCity " + city, "type txtZip " + zip, "done txtZip");
+
+		public static string OlympiaLookup(this AppHost host) => host.AddressLookup("1000 Capitol Way S", "Olympia", "98501");
+
+		// The effective dates of the current quarter, as the details show them.
+		public static string CurrentQuarter()
+		{
+			var first = new DateTime(DateTime.Now.Year, (DateTime.Now.Month - 1) / 3 * 3 + 1, 1);
+			return first.ToString("MM/dd/yy", CultureInfo.InvariantCulture) + " - " + first.AddMonths(3).AddDays(-1).ToString("MM/dd/yy", CultureInfo.InvariantCulture);
+		}
+
+		public static T DbScalar<T>(this AppHost host, string sql, params object[] args)
+		{
+			using var db = new SQLiteConnection(host.Data("databases/Locations.db3"));
+			return db.ExecuteScalar<T>(sql, args);
 		}
 	}
 }

@@ -1,40 +1,18 @@
 using System;
-using System.Globalization;
-using SQLite;
 using Xunit;
 
 namespace VelraDor.Tests
 {
-	static class DetailsSteps
-	{
-		public static string AddressLookup(this AppHost host, string street, string city, string zip) =>
-			host.Run("tap lblAddressTab", "type txtStreet " + street, "type txtCity " + city, "type txtZip " + zip, "done txtZip");
-
-		public static string OlympiaLookup(this AppHost host) => host.AddressLookup("1000 Capitol Way S", "Olympia", "98501");
-
-		public static T DbScalar<T>(this AppHost host, string sql, params object[] args)
-		{
-			using var db = new SQLiteConnection(host.Data("databases/Locations.db3"));
-			return db.ExecuteScalar<T>(sql, args);
-		}
-	}
-
 	// Details after a lookup: the found place, its title and saving, the expired rate and Refresh.
 	public class DetailsTests
 	{
-		static string Quarter()
-		{
-			var first = new DateTime(DateTime.Now.Year, (DateTime.Now.Month - 1) / 3 * 3 + 1, 1);
-			return first.ToString("MM/dd/yy", CultureInfo.InvariantCulture) + " - " + first.AddMonths(3).AddDays(-1).ToString("MM/dd/yy", CultureInfo.InvariantCulture);
-		}
-
 		[Fact]
 		public void DetailsShowThePlaceSaveWithATitleAndEditIt()
 		{
 			using var host = new AppHost().Start();
 			string s = host.AddressLookup("7000 Marine Dr NE", "Tulalip", "98271");
 			foreach (string line in new[] { "# Tax Details", "lblSalesTaxRateLabel: \"Sales Tax Rate\"", "lblSalesTaxRateValue: \".0915\"", "lblLocationCodeValue: \"3109\"",
-				"lblEffectiveDatesValue: \"" + Quarter() + "\"", "lblCityValue: \"Snohomish Unincorporated\"", "lblCountyValue: \"Snohomish\"", "lblTribeValue: \"Tulalip Tribes\"", "[toolbar] btnSave  \"Save\"" })
+				"lblEffectiveDatesValue: \"" + AppSteps.CurrentQuarter() + "\"", "lblCityValue: \"Snohomish Unincorporated\"", "lblCountyValue: \"Snohomish\"", "lblTribeValue: \"Tulalip Tribes\"", "[toolbar] btnSave  \"Save\"" })
 				Assert.Contains(line, s);
 			Assert.DoesNotContain("lblTaxValue", s);
 			s = host.Run("tap pnlShare");
@@ -79,9 +57,9 @@ namespace VelraDor.Tests
 			foreach (string line in new[] { "lblSalesTaxRateLabel: \"Expired Tax Rate\"", "lblSalesTaxRateValue: \".090\"", "txtItemTitle = \"Office\" (disabled)", "[tap] pnlRefresh" })
 				Assert.Contains(line, s);
 			Assert.DoesNotContain("pnlCalculate", s);
-			Assert.DoesNotContain(Quarter(), s);
+			Assert.DoesNotContain(AppSteps.CurrentQuarter(), s);
 			s = host.Run("tap pnlRefresh");
-			foreach (string line in new[] { "lblSalesTaxRateLabel: \"Sales Tax Rate\"", "lblSalesTaxRateValue: \".098\"", Quarter(), "txtItemTitle = \"Office\"" })
+			foreach (string line in new[] { "lblSalesTaxRateLabel: \"Sales Tax Rate\"", "lblSalesTaxRateValue: \".098\"", AppSteps.CurrentQuarter(), "txtItemTitle = \"Office\"" })
 				Assert.Contains(line, s);
 			Assert.DoesNotContain("pnlRefresh", s);
 		}

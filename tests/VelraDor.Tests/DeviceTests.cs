@@ -9,9 +9,6 @@ namespace VelraDor.Tests
 {
 	public class DeviceTests
 	{
-		static string Olympia(AppHost host) =>
-			host.Run("tap lblAddressTab", "type txtStreet 1000 Capitol Way S", "type txtCity Olympia", "type txtZip 98501", "done txtZip");
-
 		[Fact]
 		public void RotateRelaysOutTheShownPageBackReachesItAndFontScaleStaysAtOne()
 		{
@@ -28,7 +25,7 @@ namespace VelraDor.Tests
 			}
 			host.Run("back");
 
-			Olympia(host);
+			host.OlympiaLookup();
 			Assert.Contains("lblTotalAmountValue: \"$54.90\"", host.Run("tap pnlCalculate", "type txtTaxedAmount 50"));
 			string s = host.Run("back");
 			Assert.StartsWith("# Tax Details", s);

@@ -12,17 +12,11 @@ namespace VelraDor.Tests
 		// A tap that returns at once (on the main thread), so the next command comes while the lookup runs.
 		static void TapWhileBusy(string name) => MainThread.Invoke(() => Forms.Command("tap", new[] { name }));
 
-		static string Quarter()
-		{
-			var first = new DateTime(DateTime.Now.Year, (DateTime.Now.Month - 1) / 3 * 3 + 1, 1);
-			return first.ToString("MM/dd/yy") + " - " + first.AddMonths(3).AddDays(-1).ToString("MM/dd/yy");
-		}
-
 		static void AssertOlympia(string screen)
 		{
 			Assert.StartsWith("# Tax Details", screen);
 			foreach (string line in new[] { "lblSalesTaxRateValue: \".098\"", "lblLocationCodeValue: \"3406\"", "lblCityValue: \"Olympia\"",
-				"lblCountyValue: \"Thurston\"", "lblEffectiveDatesValue: \"" + Quarter() + "\"" })
+				"lblCountyValue: \"Thurston\"", "lblEffectiveDatesValue: \"" + AppSteps.CurrentQuarter() + "\"" })
 				Assert.Contains(line, screen);
 			Assert.Matches("lblConfirmationCodeValue: \"[0-9A-F]{8}\"", screen);
 		}
