@@ -110,13 +110,11 @@ namespace Xamarin.Essentials
 
 	public static class Share
 	{
-		// The device's share sheet: the last request handed to it, and who shows it.
-		public static ShareFileRequest LastRequest { get; private set; }
+		// The device's share sheet, which shows each request handed to it.
 		public static event Action<ShareFileRequest> Requested;
 
 		public static Task RequestAsync(ShareFileRequest request)
 		{
-			LastRequest = request;
 			Requested?.Invoke(request);
 			return Task.CompletedTask;
 		}
