@@ -2,7 +2,6 @@ using System.Linq;
 using StandIn;
 using VelraDor.Data;
 using Xamarin.Forms;
-using Xamarin.Forms.Maps;
 using Xunit;
 
 namespace VelraDor.Tests
@@ -22,15 +21,11 @@ namespace VelraDor.Tests
 			Assert.StartsWith("# Map", screen);
 			Assert.Contains("UIMapLabel: \"(47.040400,-122.900700)\"", screen);
 			Assert.DoesNotContain("lblMapCover", screen);
-			var map = Find<Map>("UIMap");
-			Assert.Contains(map.Pins, p => p.Position.Latitude == 47.0404 && p.Position.Longitude == -122.9007 && p.Label == "Olympia, WA 98501");
-			Assert.Equal(47.0404, map.VisibleRegion.Center.Latitude);
-			Assert.Equal(MapType.Street, map.MapType);
-			host.Run("tap tapMapType");
-			Assert.Equal(MapType.Satellite, map.MapType);
+			Assert.Contains("[map] UIMap: Street; pin \"Olympia, WA 98501\" at (47.040400,-122.900700);", screen);
+			Assert.Contains("; centre (47.040400,-122.900700)\n", screen);
+			Assert.Contains("[map] UIMap: Satellite;", host.Run("tap tapMapType"));
 			Assert.Equal("streetview", ((FileImageSource)Find<Image>("ImageMapType").Source).File);
-			host.Run("tap tapMapType");
-			Assert.Equal(MapType.Street, map.MapType);
+			Assert.Contains("[map] UIMap: Street;", host.Run("tap tapMapType"));
 		}
 
 		[Fact]
@@ -42,6 +37,7 @@ namespace VelraDor.Tests
 			string screen = host.Run("tap btnLocationSearch", "tap pnlMap");
 			Assert.Contains("lblMapCover: \"Map Offline\"", screen);
 			Assert.DoesNotContain("pnlMapType", screen);
+			Assert.DoesNotContain("[map]", screen);
 			Assert.Contains("[dialog] Map Offline\n  The map is offline for maintenance.", screen);
 			screen = host.Run("press ok", "back", "tap pnlMap");
 			Assert.Contains("lblMapCover", screen);

@@ -156,6 +156,10 @@ namespace StandIn
 				case Button button:
 					sb.Append($"[tap] {name}  \"{button.Text}\"\n");
 					return;
+				case Xamarin.Forms.Maps.Map map:
+					sb.Append($"[map] {name}: {map.MapType}{string.Concat(map.Pins.Select(p => $"; pin \"{p.Label}\" at {Where(p.Position)}"))}");
+					sb.Append(map.VisibleRegion == null ? "\n" : $"; centre {Where(map.VisibleRegion.Center)}\n");
+					return;
 				case ActivityIndicator busy:
 					if (busy.IsRunning) sb.Append($"[busy] {name}\n");
 					return;
@@ -191,6 +195,8 @@ namespace StandIn
 			chain.OfType<NavigationPage>().Any() ? chain.SelectMany(p => p.ToolbarItems).Where(t => t.Order != ToolbarItemOrder.Secondary) : Enumerable.Empty<ToolbarItem>();
 
 		static string Text(Label label) => (label.Text ?? label.FormattedText?.ToString() ?? "").Replace("\n", " ");
+
+		static string Where(Xamarin.Forms.Maps.Position p) => string.Format(CultureInfo.InvariantCulture, "({0:F6},{1:F6})", p.Latitude, p.Longitude);
 
 		static bool? Checked(View view) => view.GetType().GetProperty("IsChecked")?.GetValue(view) as bool?;
 
