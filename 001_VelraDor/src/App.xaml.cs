@@ -37,7 +37,7 @@ namespace VelraDor
             InitializeComponent();
 
             // Intercept unhandled exceptions that occur during the app's construction
-            // so that start-up crashes do not take the app down.
+            // so that start-up crashes do not take the app down; the cause goes to analytics.
             try
             {
                 // Initialize Threading helper
@@ -66,8 +66,9 @@ namespace VelraDor
                 // Store Navigation Stack
                 NavStack = MainPage.Navigation;
             }
-            catch
+            catch (Exception ex)
             {
+                Analytics.TrackException("Startup", "App", "Startup Failure", ex);
             }
         }
 

@@ -18,8 +18,12 @@ namespace VelraDor.Tests
 				host.Run(open);
 				var page = StandIn.Forms.CurrentPage;
 				double footer = page.FindByName<RowDefinition>("row2").Height.Value;
+				// The page's renderer follows its size through the page's PropertyChanged.
+				var changed = new System.Collections.Generic.List<string>();
+				page.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 				host.Run("rotate");
 				Assert.True(page.Width > page.Height);
+				Assert.Contains("Width", changed);
 				Assert.True(page.FindByName<RowDefinition>("row2").Height.Value < footer, page.Title);
 				host.Run("rotate", "back");
 			}

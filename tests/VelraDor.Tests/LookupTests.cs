@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using StandIn;
 using Xunit;
@@ -41,6 +42,25 @@ namespace VelraDor.Tests
 		}
 
 		[Fact]
+		public void PositionLookupInACommaDecimalLocaleFindsThePlace()
+		{
+			Environment.SetEnvironmentVariable("VELRADOR_LOCALE", "de-DE");
+			try
+			{
+				using var host = new AppHost(null, Olympia).Start();
+				string s = host.Run("tap btnLocationSearch");
+				Assert.Contains("lblSalesTaxRateValue: \",098\"", s);
+				Assert.Contains("lblLocationCodeValue: \"3406\"", s);
+				Assert.Equal(47.0404, ((App)Xamarin.Forms.Application.Current).CurrentLocation.FoundLatitude, 4);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("VELRADOR_LOCALE", null);
+				CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+			}
+		}
+
+		[Fact]
 		public void AddressBranches()
 		{
 			using var host = new AppHost().Start();
@@ -68,6 +88,10 @@ namespace VelraDor.Tests
 				Assert.DoesNotContain("[dialog]", host.Run("tap btnAddressSearch"));
 				Assert.StartsWith("# VelraDor", host.Screen);
 				Assert.DoesNotContain("[busy]", host.Screen);
+				// A second Return while the slow lookup runs starts a newer one, whose details open.
+				host.Run("type txtStreet 1000 Capitol Way S", "type txtCity Olympia");
+				MainThread.Invoke(() => Forms.Command("done", new[] { "txtZip" }));
+				AssertOlympia(host.Run("done txtZip"));
 			}
 			finally { (AppHost.Service.Failure, AppHost.Service.Delay) = (0, 0); }
 		}

@@ -78,5 +78,26 @@ namespace VelraDor.Tests
 			using (var db = Open(host, "Locations.db3"))
 				Assert.Equal(id, db.ExecuteScalar<int>("select Id from Location"));
 		}
+
+		[Fact]
+		public void AFailedMigrationPutsTheOldFileBackWithItsRows()
+		{
+			using var host = new AppHost();
+			using (var db = Open(host, "Locations.db3"))
+			{
+				// The file's rows are not in the Location table that its layout reads, so the step fails.
+				db.Execute("create table Notes (Text text)");
+				db.Execute("insert into Notes values ('kept')");
+				db.Execute("pragma user_version = 5");
+			}
+			host.Start();
+			Assert.Contains("Migration Failure", Log(host));
+			Assert.False(File.Exists(host.Data("databases/TEMPDB.db3")));
+			using (var db = Open(host, "Locations.db3"))
+			{
+				Assert.Equal(5, db.ExecuteScalar<int>("pragma user_version"));
+				Assert.Equal("kept", db.ExecuteScalar<string>("select Text from Notes"));
+			}
+		}
 	}
 }

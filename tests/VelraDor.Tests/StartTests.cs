@@ -34,5 +34,15 @@ namespace VelraDor.Tests
 			Assert.Equal(id, ServiceManager.ServiceID);
 			Assert.Equal(installs, File.ReadAllLines(host.Data("files/analytics.log")).Count(l => l.Contains("New Install")));
 		}
+
+		[Fact]
+		public void AStartThatFailsRecordsItsCause()
+		{
+			using var host = new AppHost();
+			Directory.CreateDirectory(host.Data("databases"));
+			File.WriteAllText(host.Data("databases/Locations.db3"), "not a database");
+			host.Start();
+			Assert.Matches("\terror\tSQLite.SQLiteException: file is not a database\tpage=Startup\t.*action=Startup Failure", File.ReadAllText(host.Data("files/analytics.log")));
+		}
 	}
 }

@@ -24,8 +24,8 @@ namespace VelraDor.Behaviors
 		void OnEntryTextChanged(object sender, TextChangedEventArgs args)
 		{
 			// Setting Text here raises TextChanged again, but the shorter text passes the check
-			// and ends the loop.
-			if (args.NewTextValue.Length > MaxLength)
+			// and ends the loop. A null text has nothing to cut.
+			if (args.NewTextValue?.Length > MaxLength)
 			{
 				((Entry)sender).Text = args.NewTextValue.Substring(0, MaxLength);
 			}

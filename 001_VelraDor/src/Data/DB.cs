@@ -613,6 +613,7 @@ namespace VelraDor.Data
                         }
                            
 
+                        _RestoreSource(strTempDB, source);
                         return false;
 
                     }
@@ -653,6 +654,7 @@ namespace VelraDor.Data
                             }
                                
 
+                            _RestoreSource(strTempDB, source);
                             return false;
 
                         }
@@ -736,6 +738,7 @@ namespace VelraDor.Data
                                 }
                                     
 
+                                _RestoreSource(strTempDB, source);
                                 return false;
 
                             }
@@ -755,6 +758,7 @@ namespace VelraDor.Data
                                 }
                                     
 
+                                _RestoreSource(strTempDB, source);
                                 return false;
 
                             }
@@ -832,6 +836,19 @@ namespace VelraDor.Data
 
             return true;
 
+        }
+
+
+        //
+        // RESTORE SOURCE - A STEP THAT FAILS AFTER RENAMING ITS SOURCE PUTS THE RENAMED COPY BACK AT
+        // THE SOURCE PATH, SO THE NEXT LAUNCH FINDS THE OLD VERSION AND ITS DATA AGAIN
+        //
+        private static void _RestoreSource(string strTempDB, IDBVersion source)
+        {
+            if (strTempDB.Length == 0) return;
+
+            File.Copy(strTempDB, source.URI, true);
+            File.Delete(strTempDB);
         }
 
 

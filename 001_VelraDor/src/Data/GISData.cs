@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml.Linq;
@@ -61,9 +62,9 @@ namespace VelraDor.Data
                 SearchLongitude = longitude,
                 SearchLocation = "(" + latitude.ToString("F6") + "," + longitude.ToString("F6") + ")"
             };
-            // Coordinates use the current culture's ToString, unlike the F6 display text; a
-            // culture with a comma decimal separator would put commas in the query.
-            string url = @"LatLongRates.aspx?output=xml&ver=3&latitude=" + latitude.ToString() + "&longitude=" + longitude.ToString();
+            // Coordinates go in the query with a dot as the decimal separator, whatever the
+            // device's culture.
+            string url = @"LatLongRates.aspx?output=xml&ver=3&latitude=" + latitude.ToString(CultureInfo.InvariantCulture) + "&longitude=" + longitude.ToString(CultureInfo.InvariantCulture);
             return _LocationServiceEndpoint + url;
         }
 
@@ -121,7 +122,7 @@ namespace VelraDor.Data
             location.ConfirmationCode = confirmation;
             // A missing rate attribute makes float.Parse throw on null, so the rate must always be
             // present even for no-match answers.
-            location.SalesTaxRate = float.Parse(taxrate);
+            location.SalesTaxRate = float.Parse(taxrate, CultureInfo.InvariantCulture);
 
             // Ordinal string comparison against "6": codes "0" to "5" fill the found fields. A
             // null result throws here before the "-3" fallback below is reached.
@@ -149,8 +150,8 @@ namespace VelraDor.Data
                 location.FoundCity = foundcity;
                 location.FoundJurisdiction = foundjurisdiction;
                 location.FoundCounty = foundcounty;
-                location.FoundLatitude = double.Parse(foundlatitude);
-                location.FoundLongitude = double.Parse(foundlongitude);
+                location.FoundLatitude = double.Parse(foundlatitude, CultureInfo.InvariantCulture);
+                location.FoundLongitude = double.Parse(foundlongitude, CultureInfo.InvariantCulture);
                 location.FoundLocation = FormatAddress(foundaddress, foundcity, foundzip, foundzip4);
                 // FormatAddress returns just "WA" when street, city and zip are all empty, so that
                 // exact value means no usable address.

@@ -107,10 +107,9 @@ namespace VelraDor.Pages {
             // Menu bar events
             btnSave.Command = new Command(_DoSave);
 
-            // The help tap is wired only for a partial match. It checks CurrentLocation, while
-            // _LayoutElements checks the location returned by _GetCurrentLocation, and the two can
-            // be different objects.
-            if (!((App)Application.Current).CurrentLocation.IsAddressMatch)
+            // The help tap is wired only for a partial match, of the same location that
+            // _LayoutElements shows.
+            if (!_GetCurrentLocation().IsAddressMatch)
                 tapLocationHelp.Command = new Command(_LocationHelpTapped);
 
         }

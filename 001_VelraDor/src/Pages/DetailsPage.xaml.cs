@@ -247,10 +247,10 @@ namespace VelraDor.Pages
             txtItemTitle.Completed += (sender, e) => {
             };
 
-            // The help tap is wired only for partial matches, and only once at construction. A
-            // location that later changes to a partial match gets no help popup, although its icon
-            // is shown.
-            if (false == ((App)Application.Current).CurrentLocation.IsAddressMatch)
+            // The help tap is wired only for partial matches of the location this page shows, and
+            // only once at construction. A location that later changes to a partial match gets no
+            // help popup, although its icon is shown.
+            if (false == _GetCurrentLocation().IsAddressMatch)
             {
                 tapLocationHelp.Command = new Command(_LocationHelpTapped);
             }

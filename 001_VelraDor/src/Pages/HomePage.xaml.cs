@@ -91,7 +91,8 @@ namespace VelraDor.Pages
                     }
                 }
 
-                if (location != null) 
+                // A search cancelled while the fix was coming makes no service call.
+                if (location != null && SearchState != Models.SearchingState.Idle) 
                 {
                     _OnLocationObtained(location);
                 }
@@ -140,7 +141,8 @@ namespace VelraDor.Pages
                 SearchState = Models.SearchingState.AddressSearching;
 
                 // Each address search takes a new id. After the awaited service call, a different
-                // SearchID means a newer search started, so this older result is dropped.
+                // SearchID means a newer search started, so this older result is dropped and the
+                // newer search keeps the busy state.
                 int searchID = ++SearchID;
 
                 var url = App.Webservice.URLAddress(address, city, zip);
@@ -166,7 +168,7 @@ namespace VelraDor.Pages
                 // running, and the result must not open a details page.
                 if (SearchState == Models.SearchingState.Idle || searchID != SearchID)
                 {
-                    _ResetSearch();
+                    if (searchID == SearchID) _ResetSearch();
                     return;
                 }
 

@@ -24,6 +24,7 @@ namespace VelraDor.Pages
 		public event PropertyChangedEventHandler PropertyChanged;
 		protected override void OnPropertyChanged(string propertyName)
 		{
+			base.OnPropertyChanged(propertyName);
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 

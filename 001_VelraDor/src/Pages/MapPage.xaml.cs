@@ -85,13 +85,11 @@ namespace VelraDor.Pages
 		{
 			BackgroundColor = Styling.WindowBackground;
 
-			// Every layout pass puts the map back to street view, so a rotation drops any
-			// satellite choice.
-			ImageMapType.Source = "satelliteview"; 
+			// Every layout pass keeps the map style that is showing, so a rotation keeps a
+			// satellite choice; the map-type button shows the other style.
+			ImageMapType.Source = _MapType == "streetview" ? "satelliteview" : "streetview"; 
 
-			_MapType = "streetview";
-
-			UIMap.MapType = MapType.Street;
+			UIMap.MapType = _MapType == "streetview" ? MapType.Street : MapType.Satellite;
 
 			UIMap.HasZoomEnabled = true;
 
@@ -105,8 +103,8 @@ namespace VelraDor.Pages
 				Label = ((App) Application.Current).CurrentLocation.FoundLocation 
 			};
 
-			// A pin is added on every layout pass without clearing earlier ones, so each rotation
-			// or reappearance stacks another pin at the same spot.
+			// Each layout pass replaces the pin, so a rotation or reappearance leaves one pin.
+			UIMap.Pins.Clear ();
 			UIMap.Pins.Add (pin);
 
             // Centres on the found location with a 300 metre radius around it.

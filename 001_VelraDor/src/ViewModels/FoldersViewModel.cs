@@ -928,7 +928,7 @@ namespace VelraDor.ViewModels
                     Title = "Send Item(s)";
                     ButtonExecuteText = "Share";
                 }
-                else if (_LastCommand == "DoExportCSV")
+                else if (_LastCommand == "DoExport")
                 {
                     Title = "Export CSV";
                     ButtonExecuteText = "Export";
@@ -948,9 +948,9 @@ namespace VelraDor.ViewModels
         {
             App.Log(">>>>> Xamarin.ListViewModel._StartWait() -> Label: " + label + ", Is On Main Thread: " + ThreadState.IsOnMainThread().ToString());
 
-            // Replaces the token source that DoExecute created, so a DoCancel after this point
-            // targets the new source.
-            _Cancellation = new CancellationTokenSource();
+            // Keeps the token source of the running action (DoExecute's, or the permission
+            // callback's), so a DoCancel after this point reaches the loop that watches it.
+            _Cancellation = _Cancellation ?? new CancellationTokenSource();
 
             // Invoke back on main thread to prevent blocking UI
             Device.BeginInvokeOnMainThread(() =>

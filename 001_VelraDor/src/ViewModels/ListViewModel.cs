@@ -466,8 +466,9 @@ namespace VelraDor.ViewModels
       {
          App.Log(">>>>> Xamarin.ListViewModel._StartWait() -> Label: " + label + 
             ", Is On Main Thread: " + ThreadState.IsOnMainThread().ToString());
-         // Each wait overlay replaces the token source, so DoCancel acts on the newest one.
-         _Cancellation = new CancellationTokenSource();
+         // The wait overlay keeps the token source of the running action, so DoCancel reaches
+         // the loop that watches it.
+         _Cancellation = _Cancellation ?? new CancellationTokenSource();
          Device.BeginInvokeOnMainThread(() =>
          {
             _WaitLabel.Text = label;
