@@ -106,9 +106,11 @@ namespace VelraDor.Droid {
             // Essentials must see permission results or its pending permission requests never
             // complete.
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            if (requestCode == (int)PermissionCallbackID.Storage)
-                OnStoragePermissionResult?.Invoke(new PermissionResultArg(grantResults[0] == Android.Content.PM.Permission.Granted,
-                    grantResults[0] != Android.Content.PM.Permission.Granted && !ShouldShowRequestPermissionRationale(permissions[0])));
+            // The activity's own request codes hand the answer to their delegate; other codes have none.
+            PermissionResult onResult = requestCode == (int)PermissionCallbackID.Location ? OnLocationPermissionResult
+                : requestCode == (int)PermissionCallbackID.Storage ? OnStoragePermissionResult : null;
+            onResult?.Invoke(new PermissionResultArg(grantResults[0] == Android.Content.PM.Permission.Granted,
+                grantResults[0] != Android.Content.PM.Permission.Granted && !ShouldShowRequestPermissionRationale(permissions[0])));
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 

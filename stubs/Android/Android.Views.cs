@@ -28,7 +28,7 @@ namespace Android.Views
 	public class KeyEvent : Java.Lang.Object { public Keycode KeyCode { get; set; } public KeyEventActions Action { get; set; } }
 	public class MotionEvent : Java.Lang.Object { public MotionEventActions Action { get; set; } public float GetX() => 0; }
 	public class WindowManagerLayoutParams : ViewGroup.LayoutParams { public WindowManagerLayoutParams() : base(-1, -1) { } }
-	public class Window : Java.Lang.Object { public WindowManagerLayoutParams Attributes { get; } = new WindowManagerLayoutParams(); }
+	public class Window : Java.Lang.Object { public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams(); }
 
 	public class View : Java.Lang.Object
 	{

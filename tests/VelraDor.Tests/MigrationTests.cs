@@ -35,7 +35,7 @@ namespace VelraDor.Tests
 			string s = host.Run("tap pnlList");
 			Assert.Contains("[row 0] (group) August 2015\n  [row 1] (group) February 2014\n", s);
 			s = host.Run("tap foldersView 1", "tap foldersView 0");
-			Assert.Contains("Location Code: 1726 | You have not entered a title.", s);
+			Assert.Contains("Location Code: 1726 | Untitled |", s);
 			Assert.Contains("Location Code: 3406 | Old Office | 1000 Capitol Way S, Olympia, WA 98501 | Tax Rate | .089", s);
 			Assert.False(File.Exists(host.Data("databases/tax_location.db")));
 			Assert.Empty(Directory.GetFiles(host.Data("files"), "*.db3"));

@@ -218,12 +218,13 @@ namespace VelraDor.Droid.Data
 
             /// <summary>
             /// Builds a DBVersion4 record from this one. When the title is null or empty, it is
-            /// replaced with a prompt text, so later layouts never hold a blank title.
+            /// labelled 'Untitled', as a save without a title is, so later layouts never hold a
+            /// blank title.
             /// </summary>
             public Interfaces.IRecordVersion Migrate()
             {
                 var result = new DBVersion4.Location() {
-                    Title = (Title == null || Title.Length == 0 ? "You have not entered a title. Tap 'Revise' to enter a title or 'Continue' to label as 'Untitled'." : Title),
+                    Title = (Title == null || Title.Length == 0 ? "Untitled" : Title),
                     IsAddressMatch = Convert.ToBoolean(IsAddressMatch),
                     SearchLocation = SearchLocation,
                     SearchStreet = SearchStreet,

@@ -82,7 +82,7 @@ namespace VelraDor.Droid.Data
                   RecordState = base.RecordState,
                   RecordSource = base.RecordSource,
                   TimeStamp = base.TimeStamp,
-                  Title = (base.Title == null || base.Title.Length == 0 ? "You have not entered a title. Tap 'Revise' to enter a title or 'Continue' to label as 'Untitled'." : base.Title),
+                  Title = (base.Title == null || base.Title.Length == 0 ? "Untitled" : base.Title),
                   SearchLocation = base.SearchLocation,
                   SearchStreet = base.SearchStreet,
                   SearchCity = base.SearchCity,
@@ -189,7 +189,7 @@ namespace VelraDor.Droid.Data
                 // Builds a DBVersion5 record. The title default is applied again here, so a blank
                 // title from any earlier step is still replaced.
                 var result = new DBVersion5.Location() {
-                    Title = (base.Title == null || base.Title.Length == 0 ? "You have not entered a title. Tap 'Revise' to enter a title or 'Continue' to label as 'Untitled'." : base.Title),
+                    Title = (base.Title == null || base.Title.Length == 0 ? "Untitled" : base.Title),
                     IsAddressMatch = Convert.ToBoolean(base.IsAddressMatch),
                     SearchLocation = base.SearchLocation,
                     SearchStreet = base.SearchStreet,

@@ -194,8 +194,10 @@ namespace VelraDor.Droid.Renderers
                 element.Unfocus();
             }
             
-            // Completed fires for every editor action, including Next.
-            element.InvokeCompleted();
+            // Completed fires for every editor action, including Next; a hardware Enter, which
+            // arrives as a key down and a key up, fires it once, on the down.
+            if (args.Event == null || args.Event.Action != KeyEventActions.Up)
+                element.InvokeCompleted();
         }
 
 

@@ -82,8 +82,8 @@ namespace VelraDor.Droid.Renderers
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             var toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.action_bar);
-            // With no toolbar, base.OnMeasure is skipped entirely.
-            if (toolbar == null) { return; }
+            // With no toolbar, there is nothing to restyle, and only base.OnMeasure runs.
+            if (toolbar == null) { base.OnMeasure(widthMeasureSpec, heightMeasureSpec); return; }
 
 
             // Setting Toolbar Element style and positioning

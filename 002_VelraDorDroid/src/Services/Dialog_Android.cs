@@ -123,8 +123,11 @@ namespace VelraDor.Droid.Services {
                 var marginHorizontal = (int)Math.Ceiling(displayMetrics.Density * HorizontalMarginDP);
                 var dialogWidth = (int)Math.Ceiling(displayMetrics.Density * PopupWidthDP);
 
-                // Insure that the dialog window has the proper fixed dimensions.
-                d.Window.Attributes.Width = dialogWidth;
+                // Insure that the dialog window has the proper fixed dimensions; the window applies
+                // changed attributes only when they are set back.
+                var attributes = d.Window.Attributes;
+                attributes.Width = dialogWidth;
+                d.Window.Attributes = attributes;
 
                 _Title.SetWidth(dialogWidth);
                 _Title.SetTypeface(MainActivity.AppFontBold, TypefaceStyle.Bold);

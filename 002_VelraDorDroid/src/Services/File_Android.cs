@@ -286,7 +286,7 @@ namespace VelraDor.Droid.Services
                         }
                         catch (Exception ex1)
                         {
-                            exceptions += "\tFailed Directory Delete [" + subdir.FullName + "] ->  " + ex1.Message.ToString();
+                            exceptions += "\tFailed Directory Delete [" + subdir.FullName + "] ->  " + ex1.Message.ToString() + System.Environment.NewLine;
                         }
                     }
 

@@ -125,9 +125,11 @@ namespace VelraDor.Droid.Services
                 // https://xamarinhelp.com/xamarin-android-sendmail/ -> Sending HTML Email
                 if (isHTML)
                 {
-                    // HTML bodies are converted to a Spanned in legacy mode. A null body is passed
-                    // straight to FromHtml.
-                    emailIntent.PutExtra(Intent.ExtraHtmlText, Android.Text.Html.FromHtml(body, Android.Text.FromHtmlOptions.ModeLegacy));
+                    // HTML bodies are converted to a Spanned in legacy mode, and a null body to an
+                    // empty one. It goes in the text extra too, which mail apps require beside it.
+                    var htmlBody = Android.Text.Html.FromHtml(body ?? string.Empty, Android.Text.FromHtmlOptions.ModeLegacy);
+                    emailIntent.PutExtra(Intent.ExtraHtmlText, htmlBody);
+                    emailIntent.PutExtra(Intent.ExtraText, htmlBody);
                 }
                 else
                 {
@@ -260,9 +262,9 @@ namespace VelraDor.Droid.Services
 
             // A null title becomes an empty chooser title.
             var chooserIntent = Intent.CreateChooser(intent, title ?? string.Empty);
-            // SetFlags replaces the whole flag set, so after the next line only NewTask remains.
+            // SetFlags replaces the whole flag set, so NewTask is added to ClearTop.
             chooserIntent.SetFlags(ActivityFlags.ClearTop);
-            chooserIntent.SetFlags(ActivityFlags.NewTask);
+            chooserIntent.AddFlags(ActivityFlags.NewTask);
 
             // Request code 1 identifies this share in MainActivity's result handling.
             MainActivity.Instance.StartActivityForResult(chooserIntent, 1);
