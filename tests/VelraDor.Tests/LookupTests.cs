@@ -10,8 +10,8 @@ namespace VelraDor.Tests
 	{
 		const string Olympia = "47.0404,-122.9007";
 
-		// A tap that returns at once (on the main thread), so the next command comes while the lookup runs.
-		static void TapWhileBusy(string name) => MainThread.Invoke(() => Forms.Command("tap", new[] { name }));
+		// A tap or Return that returns at once (on the main thread), so the next command comes while the lookup runs.
+		static void CommandWhileBusy(string verb, string name) => MainThread.Invoke(() => Forms.Command(verb, new[] { name }));
 
 		static void AssertOlympia(string screen)
 		{
@@ -84,13 +84,13 @@ namespace VelraDor.Tests
 				host.Run("press ok");
 				// A second tap while the slow lookup runs cancels it: no details, the search is ready again.
 				(AppHost.Service.Failure, AppHost.Service.Delay) = (0, 1000);
-				TapWhileBusy("btnAddressSearch");
+				CommandWhileBusy("tap", "btnAddressSearch");
 				Assert.DoesNotContain("[dialog]", host.Run("tap btnAddressSearch"));
 				Assert.StartsWith("# VelraDor", host.Screen);
 				Assert.DoesNotContain("[busy]", host.Screen);
 				// A second Return while the slow lookup runs starts a newer one, whose details open.
 				host.Run("type txtStreet 1000 Capitol Way S", "type txtCity Olympia");
-				MainThread.Invoke(() => Forms.Command("done", new[] { "txtZip" }));
+				CommandWhileBusy("done", "txtZip");
 				AssertOlympia(host.Run("done txtZip"));
 			}
 			finally { (AppHost.Service.Failure, AppHost.Service.Delay) = (0, 0); }
@@ -111,7 +111,7 @@ namespace VelraDor.Tests
 			try
 			{
 				AppHost.Service.Delay = 1000;
-				TapWhileBusy("btnLocationSearch");
+				CommandWhileBusy("tap", "btnLocationSearch");
 				Assert.Contains("btnLocationSearch  \"Tap To Find Rate\"", slow.Run("tap btnLocationSearch"));
 				Assert.StartsWith("# VelraDor", slow.Screen);
 			}
