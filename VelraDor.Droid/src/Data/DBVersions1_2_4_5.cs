@@ -6,7 +6,7 @@ namespace VelraDor.Droid.Data
     {
         #region Public Properties
 
-        public Type ODS
+        public Type RecordType
         {
             get { return typeof(Location); }
         }
@@ -116,7 +116,7 @@ namespace VelraDor.Droid.Data
     {
         #region Public Properties
 
-        public Type ODS
+        public Type RecordType
         {
             get { return typeof(Location); }
         }
@@ -224,7 +224,7 @@ namespace VelraDor.Droid.Data
     {
         #region Public Properties
 
-        public Type ODS
+        public Type RecordType
         {
             get { return typeof(locations); }
         }
@@ -418,7 +418,7 @@ namespace VelraDor.Droid.Data
     {
         #region Public Properties
 
-        public Type ODS
+        public Type RecordType
         {
             get { return typeof(locations); }
         }

@@ -6,7 +6,7 @@ namespace VelraDor.Droid.Data
     {
         #region Public Properties
 
-        public Type ODS
+        public Type RecordType
         {
             get { return typeof(Location); }
         }
@@ -258,7 +258,7 @@ namespace VelraDor.Droid.Data
     {
         #region Public Properties
 
-        public Type ODS
+        public Type RecordType
         {
             get { return typeof(Location); }
         }

@@ -294,7 +294,7 @@ namespace VelraDor.Data
                         _DeviceDebugLog += "\tDatabase-> Setting Internal Version-> " + version.Version + " \r\n";
 
                     conn.Execute("PRAGMA user_version = " + version.Version);
-                    conn.CreateTable(version.ODS);
+                    conn.CreateTable(version.RecordType);
                 }
             }
             catch (Exception ex)
@@ -582,7 +582,7 @@ namespace VelraDor.Data
 
                             _AnalyticsLog += "Created Table -> " + target.LocationTableName + " ";
 
-                            conn.CreateTable(target.ODS);
+                            conn.CreateTable(target.RecordType);
                             
                             if (App.IsDebugMode)
                             {
@@ -665,7 +665,7 @@ namespace VelraDor.Data
                                 _DeviceDebugLog += "\tSource Database Table -> [" + source.LocationTableName + "]\r\n";
                         }
 
-                        var mapSrc = connsrc.GetMapping(source.ODS);
+                        var mapSrc = connsrc.GetMapping(source.RecordType);
 
                         if (App.IsDebugMode)
                         {
@@ -695,7 +695,7 @@ namespace VelraDor.Data
                             _DeviceDebugLog += "\tDestination Database-> [" + target.LocationTableName
                                                + "] Field Info:\r\n";
 
-                        var mapDest = conndest.GetMapping(target.ODS);
+                        var mapDest = conndest.GetMapping(target.RecordType);
 
                         if (App.IsDebugMode)
                         {
@@ -896,7 +896,7 @@ namespace VelraDor.Data
                         // reported back, so the method still returns true.
                         try
                         {
-                            conn.CreateTable(version.ODS);
+                            conn.CreateTable(version.RecordType);
                         }
                         catch (Exception ex)
                         {
@@ -966,7 +966,7 @@ namespace VelraDor.Data
                     // The table is recreated on demand, so reads still work if startup left the
                     // current file without it.
                     if (conn.GetTableInfo(def.LocationTableName) == null || conn.GetTableInfo(def.LocationTableName).Count == 0)
-                        conn.CreateTable(def.ODS);
+                        conn.CreateTable(def.RecordType);
 
                     List<Location> lstLocations = conn.Table<Location>().ToList();
 
@@ -1012,7 +1012,7 @@ namespace VelraDor.Data
                     {
 
                         // This creates the table from the Location type rather than from the
-                        // version's ODS type.
+                        // version's RecordType.
                         conn.CreateTable<Location>();
                         return conn.Table<Location>().FirstOrDefault(x => x.Id == id);
 

@@ -17,7 +17,7 @@ namespace VelraDor.Interfaces
 
 	public interface IDBVersion
 	{
-		Type ODS { get; }
+		Type RecordType { get; }
 		string Name { get; }
 		string Extension { get; }
 		string Path { get; }
