@@ -21,7 +21,7 @@ namespace VelraDor.Droid.Renderers
     public class CustomEntryRenderer : Xamarin.Forms.Platform.Android.EntryRenderer
     {
         // FIELDS
-        private Drawable _RenderingContext;
+        private Drawable _ClearButtonDrawable;
         private EditText _EditTextControl;
 
 
@@ -29,15 +29,15 @@ namespace VelraDor.Droid.Renderers
         public CustomEntryRenderer(Context context) : base(context)
         {            
             // x_clear is the drawable shown as the right-hand clear button.
-            int appImagePathSearch = Resource.Drawable.x_clear;
-            if (appImagePathSearch > 0)
+            int clearButtonDrawableId = Resource.Drawable.x_clear;
+            if (clearButtonDrawableId > 0)
             {
-                // If the id were not positive, _RenderingContext would stay null while the touch
+                // If the id were not positive, _ClearButtonDrawable would stay null while the touch
                 // and clear-button code still use it.
-                _RenderingContext = AndroidX.Core.Content.Resources.ResourcesCompat.GetDrawable(base.Resources, appImagePathSearch, null);
+                _ClearButtonDrawable = AndroidX.Core.Content.Resources.ResourcesCompat.GetDrawable(base.Resources, clearButtonDrawableId, null);
                 // Bounds must be set because SetCompoundDrawables, unlike the intrinsic-bounds
                 // variant, draws nothing without them.
-                _RenderingContext.SetBounds(0, 0, _RenderingContext.IntrinsicWidth, _RenderingContext.IntrinsicHeight);
+                _ClearButtonDrawable.SetBounds(0, 0, _ClearButtonDrawable.IntrinsicWidth, _ClearButtonDrawable.IntrinsicHeight);
             }
         }
 
@@ -134,10 +134,10 @@ namespace VelraDor.Droid.Renderers
 
 
             // Get where the touch event (click) happened
-            float clearButtonStart = touchEvent.Event.GetX();
+            float touchX = touchEvent.Event.GetX();
 
             // Calculate the offset where the clear control would exist.
-            if (clearButtonStart > (_EditTextControl.Width - _EditTextControl.PaddingRight - _RenderingContext.IntrinsicWidth))
+            if (touchX > (_EditTextControl.Width - _EditTextControl.PaddingRight - _ClearButtonDrawable.IntrinsicWidth))
             {
                 // Client hit the clear button, flag the clear control to respond.
                 _EditTextControl.Text = string.Empty;
@@ -245,7 +245,7 @@ namespace VelraDor.Droid.Renderers
             }
             else
             {
-                _EditTextControl.SetCompoundDrawables(_EditTextControl.GetCompoundDrawables()[0], _EditTextControl.GetCompoundDrawables()[1], _RenderingContext, _EditTextControl.GetCompoundDrawables()[3]);
+                _EditTextControl.SetCompoundDrawables(_EditTextControl.GetCompoundDrawables()[0], _EditTextControl.GetCompoundDrawables()[1], _ClearButtonDrawable, _EditTextControl.GetCompoundDrawables()[3]);
             }            
         }
 

@@ -253,10 +253,10 @@ namespace VelraDor.Droid.Services
                 if (System.IO.Directory.Exists(Cache))
                 {
                     // Only the cache contents are removed. The folder itself stays.
-                    System.IO.DirectoryInfo strCacheFolder = new System.IO.DirectoryInfo(Cache);
+                    System.IO.DirectoryInfo cacheFolder = new System.IO.DirectoryInfo(Cache);
 
                     // Delete all files in the Cache Folder (Published)
-                    foreach (System.IO.FileInfo file in strCacheFolder.GetFiles())
+                    foreach (System.IO.FileInfo file in cacheFolder.GetFiles())
                     {
                         try
                         {
@@ -273,7 +273,7 @@ namespace VelraDor.Droid.Services
                     }
 
                     // Delete all Subdirectory Files in the Cache Folder (Published)
-                    foreach (System.IO.DirectoryInfo subdir in strCacheFolder.GetDirectories())
+                    foreach (System.IO.DirectoryInfo subdir in cacheFolder.GetDirectories())
                     {
                         try
                         {

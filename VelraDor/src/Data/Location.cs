@@ -193,14 +193,14 @@ namespace VelraDor.Data
             {
                 // Four decimals are shown unless the fourth is zero; 0.1025 stays ".1025", 0.1030
                 // becomes ".103". The leading zero is never shown.
-                string Money = SalesTaxRate.ToString(".0000");
-                if (Money.EndsWith("0")) // trim off the 4th zero at the end
+                string formattedRate = SalesTaxRate.ToString(".0000");
+                if (formattedRate.EndsWith("0")) // trim off the 4th zero at the end
                 {
                     return SalesTaxRate.ToString(".000");
                 }
                 else
                 {
-                    return Money;
+                    return formattedRate;
                 }
             }
         } 

@@ -229,9 +229,9 @@ namespace VelraDor.Data
 								string title = element.Attribute("Title").Value;
 								string text = element.Attribute("Text").Value;
 								string page = element.Attribute("Page").Value;
-								bool o = Convert.ToBoolean(element.Attribute("Override").Value);
+								bool isOverride = Convert.ToBoolean(element.Attribute("Override").Value);
 								// Only the last ServiceAlert element is kept.
-								CurrentServiceAlert = new ServiceAlert(text, title, page, o);
+								CurrentServiceAlert = new ServiceAlert(text, title, page, isOverride);
 							}
 							else if (element.Name == "ServiceAction")
 							{
@@ -241,10 +241,10 @@ namespace VelraDor.Data
 									string as_title = element.Element("ServiceAlert").Attribute("Title").Value;
 									string as_text = element.Element("ServiceAlert").Attribute("Text").Value;
 									string as_page = element.Element("ServiceAlert").Attribute("Page").Value;
-									bool as_o = Convert.ToBoolean(element.Element("ServiceAlert").Attribute("Override").Value);
+									bool as_isOverride = Convert.ToBoolean(element.Element("ServiceAlert").Attribute("Override").Value);
 									// Only the last ServiceAction element is kept; it is stored,
 									// not run here.
-									CurrentServiceAction = new ServiceAction(command, new ServiceAlert(as_text, as_title, as_page, as_o));
+									CurrentServiceAction = new ServiceAction(command, new ServiceAlert(as_text, as_title, as_page, as_isOverride));
 								}
 								else
 								{

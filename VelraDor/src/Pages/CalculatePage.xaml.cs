@@ -117,12 +117,12 @@ namespace VelraDor.Pages {
 
         private void _LayoutElements(int orientation, double fontScale) {
             // Some handsets that have taller aspect ratios need bigger table margins on iOS
-            bool Is210 = Device.RuntimePlatform == "iOS" && App.Device.AspectRatio < 0.5;
+            bool isNotchedDevice = Device.RuntimePlatform == "iOS" && App.Device.AspectRatio < 0.5;
 
             pnlPage.WidthRequest = App.Device.ScreenWidthDIP * 0.8;
             // Tall iOS screens (aspect ratio below 0.5) get 8 extra units of footer height in both
             // orientations.
-            row2.Height = new GridLength(orientation == PortraitOrientation ? Styling.FooterHeightPortrait + (Is210 ? 8 : 0) : Styling.FooterHeightLandscape + (Is210 ? 8 : 0));
+            row2.Height = new GridLength(orientation == PortraitOrientation ? Styling.FooterHeightPortrait + (isNotchedDevice ? 8 : 0) : Styling.FooterHeightLandscape + (isNotchedDevice ? 8 : 0));
 
             // The top margin is a share of screen height: in portrait, 5% on Android and 15% on
             // iOS; in landscape, 1% and 7.5%. The bottom margin is 5% in portrait and 1% in

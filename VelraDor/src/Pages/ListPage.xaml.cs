@@ -308,12 +308,12 @@ namespace VelraDor.Pages
 		private int _CalculateRowHeight()
 		{
 			//Calculate some heights
-			var IAscallerHeight = App.Device.CalculateHeight("I", Styling.SmallFont);
-			var IAverageHeight = App.Device.CalculateHeight("I", Styling.MediumFont);
-			var IBiggerHeight = App.Device.CalculateHeight("I", Styling.TinyFont);
+			var smallFontHeight = App.Device.CalculateHeight("I", Styling.SmallFont);
+			var mediumFontHeight = App.Device.CalculateHeight("I", Styling.MediumFont);
+			var tinyFontHeight = App.Device.CalculateHeight("I", Styling.TinyFont);
 
 			//Sum them
-			return (int)IAscallerHeight + (int)IAverageHeight + (int)IBiggerHeight + ((Device.RuntimePlatform == Device.Android) ? 3 : 6);
+			return (int)smallFontHeight + (int)mediumFontHeight + (int)tinyFontHeight + ((Device.RuntimePlatform == Device.Android) ? 3 : 6);
 		}
 
 		/// <summary>

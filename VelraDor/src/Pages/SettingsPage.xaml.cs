@@ -123,7 +123,7 @@ namespace VelraDor.Pages
 
             pnlAllowServiceAlertsHelp.HeightRequest = helpIconSize;
             pnlAllowServiceAlertsHelp.WidthRequest = helpIconSize;
-            imgAllowServerAlertsHelp.Margin = new Thickness(0.0, -5.0, 0.0, 0.0);
+            imgAllowServiceAlertsHelp.Margin = new Thickness(0.0, -5.0, 0.0, 0.0);
 
             var paddingLarge = new Thickness(45.0, 0.0, 45.0, 0.0);
 
@@ -136,7 +136,7 @@ namespace VelraDor.Pages
 
             // Row icons are as tall as one line of small text, so they line up with the labels
             // next to them.
-            var switchHeight = App.Device.CalculateHeight("I", Styling.SmallFont);
+            var iconHeight = App.Device.CalculateHeight("I", Styling.SmallFont);
 
             pnlAllowServiceAlerts.Padding = paddingLarge;
             lblServiceAlerts.FontSize = Styling.SmallFont;
@@ -160,35 +160,35 @@ namespace VelraDor.Pages
 
             pnlRateReview.Padding = paddingLarge;
             lblRateReview.FontSize = Styling.SmallFont;
-            imgRateReview.HeightRequest = switchHeight;
+            imgRateReview.HeightRequest = iconHeight;
 
             pnlTellAFriend.Padding = paddingLarge;
             lblTellAFriend.FontSize = Styling.SmallFont;
-            imgTellAFriend.HeightRequest = switchHeight;
+            imgTellAFriend.HeightRequest = iconHeight;
 
             pnlSendFeedback.Padding = paddingLarge;
             lblSendFeedback.FontSize = Styling.SmallFont;
-            imgSendFeedback.HeightRequest = switchHeight;
+            imgSendFeedback.HeightRequest = iconHeight;
 
             pnlAbout.Padding = paddingLarge;
             lblAbout.FontSize = Styling.SmallFont;
-            imgAbout.HeightRequest = switchHeight;
+            imgAbout.HeightRequest = iconHeight;
 
             pnlTermsOfUse.Padding = paddingLarge;
             lblTermsOfUse.FontSize = Styling.SmallFont;
-            imgTermsOfUse.HeightRequest = switchHeight;
+            imgTermsOfUse.HeightRequest = iconHeight;
 
             pnlApplicationVersion.Padding = paddingLarge;
             lblApplicationVersion.FontSize = Styling.SmallFont;
-            imgApplicationVersion.HeightRequest = switchHeight;
+            imgApplicationVersion.HeightRequest = iconHeight;
 
             pnlPrivacyPolicy.Padding = paddingLarge;
             lblPrivacyPolicy.FontSize = Styling.SmallFont;
-            imgPrivacyPolicy.HeightRequest = switchHeight;
+            imgPrivacyPolicy.HeightRequest = iconHeight;
 
             pnlSubscribe.Padding = paddingLarge;
             lblSubscribe.FontSize = Styling.SmallFont;
-            imgSubscribe.HeightRequest = switchHeight;
+            imgSubscribe.HeightRequest = iconHeight;
         }
 
 	    private void _LoadData()

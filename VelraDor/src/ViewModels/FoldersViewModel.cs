@@ -291,22 +291,22 @@ namespace VelraDor.ViewModels
         /// </summary>
         public void ToggleItemSelection(SelectedListItem<Location> location, bool selected)
         {
-            foreach (LocationGroup expandedGroup in _SavedLocations)
+            foreach (LocationGroup saveGroup in _SavedLocations)
+            {
+                var i = saveGroup.IndexOf(location);
+                if (i > -1)
+                {
+                    saveGroup[i].IsSelected = selected;
+                    break;
+                }
+            }
+
+            foreach (LocationGroup expandedGroup in _ExpandedLocations)
             {
                 var i = expandedGroup.IndexOf(location);
                 if (i > -1)
                 {
                     expandedGroup[i].IsSelected = selected;
-                    break;
-                }
-            }
-
-            foreach (LocationGroup collapsedGroup in _ExpandedLocations)
-            {
-                var i = collapsedGroup.IndexOf(location);
-                if (i > -1)
-                {
-                    collapsedGroup[i].IsSelected = selected;
                     break;
                 }
             }

@@ -51,11 +51,11 @@ namespace VelraDor.Views
                     return;
 
                 // Grab our custom layout, and category item
-                var p = (FoldersViewModel)Parent.BindingContext;
+                var viewModel = (FoldersViewModel)Parent.BindingContext;
                 var item = (LocationGroup)this.BindingContext;
 
                 if (item != null)
-                    p.ToggleGroup(item, !item.Expanded);
+                    viewModel.ToggleGroup(item, !item.Expanded);
             };
 
             View = grid;

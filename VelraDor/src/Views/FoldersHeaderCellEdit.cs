@@ -38,7 +38,7 @@ namespace VelraDor.Views
             checkbox.ScaleX = 1.5;
             checkbox.ScaleY = 1.5;
 
-            Grid buttonCell = new Grid {
+            Grid grid = new Grid {
                 Padding = new Thickness( 8, 0, 8, 0 ),
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 RowSpacing = 0,
@@ -52,7 +52,7 @@ namespace VelraDor.Views
 					new ColumnDefinition { Width = GridLength.Auto }
 				}
 			};
-            buttonCell.SetBinding( Grid.BackgroundColorProperty, "CellBackgroundColor" );
+            grid.SetBinding( Grid.BackgroundColorProperty, "CellBackgroundColor" );
 
 			TapGestureRecognizer iconTapped = new TapGestureRecognizer();
 			// The handler below ignores this parameter and simply flips the checkbox. That flip
@@ -65,14 +65,14 @@ namespace VelraDor.Views
 			};
 			folderImage.GestureRecognizers.Add( iconTapped );
 
-            buttonCell.Children.Add( checkbox, 0, 0 );
-			buttonCell.Children.Add( folderImage, 1, 0 );
-			buttonCell.Children.Add( labelTitle, 2, 0 );
-			buttonCell.Children.Add( stateImage, 3, 0 );
+            grid.Children.Add( checkbox, 0, 0 );
+			grid.Children.Add( folderImage, 1, 0 );
+			grid.Children.Add( labelTitle, 2, 0 );
+			grid.Children.Add( stateImage, 3, 0 );
 
 			// On iOS, the 2-unit bottom margin leaves a visible gap between rows.
 			if ( Device.RuntimePlatform == "iOS" )
-				buttonCell.Margin = new Thickness( 0, 0, 0, 2 );
+				grid.Margin = new Thickness( 0, 0, 0, 2 );
 
 			this.Height = 64;
 
@@ -90,7 +90,7 @@ namespace VelraDor.Views
 				if ( group != null ) viewModel.ToggleGroup( group, !group.Expanded );
 			};
 
-            this.View = buttonCell;
+            this.View = grid;
             this.View.GestureRecognizers.Add( viewTapped );
         }
 

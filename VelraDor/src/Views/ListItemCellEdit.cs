@@ -85,7 +85,7 @@ namespace VelraDor.Views
             // Four columns: checkbox, the stacked date, the text fields taking the remaining
             // width, and the rate. The three auto rows hold month/code, day/title/rate and
             // year/address.
-            var viewCell = new Grid
+            var contentGrid = new Grid
             {
                 Padding = new Thickness(8, 0, 8, 0),
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -106,7 +106,7 @@ namespace VelraDor.Views
             // Cell colours come from the row's binding context (the SelectedListItem wrapper),
             // while the text bindings reach through "Item." to the wrapped Location, so these
             // paths resolve against the wrapper itself.
-            viewCell.SetBinding(Grid.BackgroundColorProperty, "CellBackgroundColor");
+            contentGrid.SetBinding(Grid.BackgroundColorProperty, "CellBackgroundColor");
             monthLabel.SetBinding(Label.TextColorProperty, "DateComponentTextColor");
             dayLabel.SetBinding(Label.TextColorProperty, "DateComponentTextColor");
             yearLabel.SetBinding(Label.TextColorProperty, "DateComponentTextColor");
@@ -118,15 +118,15 @@ namespace VelraDor.Views
 
             // The checkbox sits in the middle row only, so it lines up with the day and title
             // rather than spanning all three rows.
-            viewCell.Children.Add(checkbox, 0, 1);
-            viewCell.Children.Add(monthLabel, 1, 0);
-            viewCell.Children.Add(dayLabel, 1, 1);
-            viewCell.Children.Add(yearLabel, 1, 2);
-            viewCell.Children.Add(locationCodeLabel, 2, 0);
-            viewCell.Children.Add(titleLabel, 2, 1);
-            viewCell.Children.Add(locationLabel, 2, 2);
-            viewCell.Children.Add(rateLabel, 3, 0);
-            viewCell.Children.Add(rateValue, 3, 1);
+            contentGrid.Children.Add(checkbox, 0, 1);
+            contentGrid.Children.Add(monthLabel, 1, 0);
+            contentGrid.Children.Add(dayLabel, 1, 1);
+            contentGrid.Children.Add(yearLabel, 1, 2);
+            contentGrid.Children.Add(locationCodeLabel, 2, 0);
+            contentGrid.Children.Add(titleLabel, 2, 1);
+            contentGrid.Children.Add(locationLabel, 2, 2);
+            contentGrid.Children.Add(rateLabel, 3, 0);
+            contentGrid.Children.Add(rateValue, 3, 1);
 
             // The rate value spans rows 1 and 2 so the large bold rate sits under the "Tax Rate"
             // caption, level with the title and found address; without the span it would be
@@ -138,10 +138,10 @@ namespace VelraDor.Views
             // On iOS a two-unit bottom margin leaves a gap between adjacent cells.
             if (Device.RuntimePlatform == "iOS")
             {
-                viewCell.Margin = new Thickness(0, 0, 0, 2);
+                contentGrid.Margin = new Thickness(0, 0, 0, 2);
             }
 
-            View = viewCell;
+            View = contentGrid;
         }
 
         private static Label _GetLocationCodeLabel()
