@@ -209,7 +209,7 @@ namespace VelraDor.Droid.Services
             //  modal operation fire the OnStoragePermissionResult
             //  to fire our resulting operational user code
             //  communicated through the OnStoragePermissionResult.			
-            ActivityCompat.RequestPermissions(MainActivity.Instance, new string[] { permission }, 2);
+            ActivityCompat.RequestPermissions(MainActivity.Instance, new string[] { permission }, (int)MainActivity.PermissionCallbackID.Storage);
         }
 
 

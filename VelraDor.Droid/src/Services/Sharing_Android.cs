@@ -266,8 +266,8 @@ namespace VelraDor.Droid.Services
             chooserIntent.SetFlags(ActivityFlags.ClearTop);
             chooserIntent.AddFlags(ActivityFlags.NewTask);
 
-            // Request code 1 identifies this share in MainActivity's result handling.
-            MainActivity.Instance.StartActivityForResult(chooserIntent, 1);
+            // The Email request code identifies this share in MainActivity's result handling.
+            MainActivity.Instance.StartActivityForResult(chooserIntent, (int)MainActivity.IntentCallbackID.Email);
         }
 
 

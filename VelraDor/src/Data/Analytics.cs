@@ -14,7 +14,7 @@ namespace VelraDor.Data {
                 { "page", page },
                 { "category", category },
                 { "action", action },
-                { "orientation", App.Device.Orientation == 2 ? "Landscape" : "Portrait" },
+                { "orientation", App.Device.Orientation == Orientations.Landscape ? "Landscape" : "Portrait" },
                 { "fatal", "false" }
             });
         }
@@ -30,7 +30,7 @@ namespace VelraDor.Data {
                 { "message", message },
                 { "source", source },
                 { "stackTrace", stackTrace },
-                { "orientation", App.Device.Orientation == 2 ? "Landscape" : "Portrait" },
+                { "orientation", App.Device.Orientation == Orientations.Landscape ? "Landscape" : "Portrait" },
                 { "description", new AnalyticsException(category, action, message, stackTrace, source).ToString() },
                 { "fatal", "false" }
             });
@@ -45,7 +45,7 @@ namespace VelraDor.Data {
                 { "category", category },
                 { "action", action },
                 { "label", label },
-                { "orientation", App.Device.Orientation == 2 ? "Landscape" : "Portrait" }
+                { "orientation", App.Device.Orientation == Orientations.Landscape ? "Landscape" : "Portrait" }
             });
         }
 
@@ -53,7 +53,7 @@ namespace VelraDor.Data {
             DependencyService.Get<IFirebaseAnalyticsService>().LogEvent("screen_view", new Dictionary<string, string> {
                 { "screen_name", screenName },
                 { "screen_class", screenClass },
-                { "orientation", App.Device.Orientation == 2 ? "Landscape" : "Portrait" }
+                { "orientation", App.Device.Orientation == Orientations.Landscape ? "Landscape" : "Portrait" }
             });
         }
     }

@@ -1060,9 +1060,9 @@ namespace VelraDor.Data
                 using (var conn = new SQLiteConnection(_DBVersions.Current.URI, true))
                 {
 
-                    // A RecordSource of 0 is treated as a new record and inserted; any other value
+                    // A New RecordSource is treated as a new record and inserted; any other value
                     // updates by primary key. Both calls return the affected-row count.
-                    return ((int) location.RecordSource == 0) ? conn.Insert(location) : conn.Update(location);
+                    return (location.RecordSource == Location.LocationRecordSource.New) ? conn.Insert(location) : conn.Update(location);
 
                 }
 

@@ -100,7 +100,7 @@ namespace VelraDor.Pages
 			var isNotchedDevice = (Device.RuntimePlatform == Device.iOS && App.Device.AspectRatio < 0.5);	// notched phone x/xr/11/12/13/14/15/16
 
 			// Adjust heights depending on layout
-			if (orientation == 1)
+			if (orientation == Orientations.Portrait)
 			{
 				row1.Height = new GridLength(1, GridUnitType.Star);
 				// For example, on a notched phone in portrait the footer is the portrait footer
@@ -114,7 +114,7 @@ namespace VelraDor.Pages
 			}
 
 			// Icon size follows orientation; text size, colour and margin are the same in both.
-			var imageSize = orientation == 1 ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;	// portrait vs landscape
+			var imageSize = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;	// portrait vs landscape
 
 			// Back Button
 			btnGoBackImage.HeightRequest = imageSize;		// icon

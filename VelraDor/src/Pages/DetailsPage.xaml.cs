@@ -265,7 +265,7 @@ namespace VelraDor.Pages
         private void _LayoutElements(int orientation, double fontScale)
         {
             // Footer height gets 8 extra units on iPhone X in either orientation.
-            row2.Height = orientation == (int)Orientations.Portrait ?
+            row2.Height = orientation == Orientations.Portrait ?
                 Styling.FooterHeightPortrait + (Styling.IsIPhoneX ? 8 : 0) :
                 Styling.FooterHeightLandscape + (Styling.IsIPhoneX ? 8 : 0);
 
@@ -275,7 +275,7 @@ namespace VelraDor.Pages
             // In landscape the screen width is used as the vertical extent; this assumes
             // ScreenWidthDIP and ScreenHeightDIP keep their portrait meaning. Example: on a
             // 400x800 screen, the top margins are 8 in both orientations, i.e. 0.010 of 800.
-            double screenHeight = orientation == (int)Orientations.Portrait ? App.Device.ScreenHeightDIP : App.Device.ScreenWidthDIP;
+            double screenHeight = orientation == Orientations.Portrait ? App.Device.ScreenHeightDIP : App.Device.ScreenWidthDIP;
 
             pnlItemTitle.Margin = new Thickness(0, screenHeight * 0.010, 0, 0);
             pnlItemTitle.WidthRequest = App.Device.ScreenWidthDIP * 0.9;
@@ -360,7 +360,7 @@ namespace VelraDor.Pages
             // space leaves a gap before the value.
             lblTribeLabel.MinimumWidthRequest = App.Device.CalculateWidth("Tribe: ", lblTribeLabel.FontSize);
 
-            double lowerIconSize = orientation == (int)Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
+            double lowerIconSize = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
 
             btnCalculateImage.HeightRequest = lowerIconSize;
             btnCalculateLabel.Margin = Styling.FooterBarTextMargin;

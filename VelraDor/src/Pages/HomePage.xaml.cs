@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using VelraDor.Behaviors;
 using VelraDor.Controls;
 using VelraDor.Data;
+using VelraDor.Interfaces;
 using VelraDor.Models;
 using VelraDor;
 
@@ -430,12 +431,12 @@ namespace VelraDor.Pages
 			{
 				// The alerts row is half the header height for the current orientation. A height
 				// of 0 hides it when there are no alerts or alerts are disabled.
-				this.alertsRow.Height = new GridLength(orientation == 1 ? Styling.HeaderHeightPortrait * 0.5 : Styling.HeaderHeightLandscape * 0.5, GridUnitType.Absolute);
+				this.alertsRow.Height = new GridLength(orientation == Orientations.Portrait ? Styling.HeaderHeightPortrait * 0.5 : Styling.HeaderHeightLandscape * 0.5, GridUnitType.Absolute);
 				this.lblServiceAlerts.Text = ServiceManager.CombinedAlertText?.Replace("\n", " ");
 			}
 
-			row1.Height = new GridLength(orientation == 1 ? Styling.HeaderHeightPortrait : Styling.HeaderHeightLandscape, GridUnitType.Absolute);
-			row3.Height = new GridLength(orientation == 1 ? Styling.FooterHeightPortrait : Styling.FooterHeightLandscape, GridUnitType.Absolute);
+			row1.Height = new GridLength(orientation == Orientations.Portrait ? Styling.HeaderHeightPortrait : Styling.HeaderHeightLandscape, GridUnitType.Absolute);
+			row3.Height = new GridLength(orientation == Orientations.Portrait ? Styling.FooterHeightPortrait : Styling.FooterHeightLandscape, GridUnitType.Absolute);
 
 			lblLocationTab.FontSize = Styling.TinyFont;
 
@@ -457,7 +458,7 @@ namespace VelraDor.Pages
 			lblState.FontSize = Styling.MediumFont;
 			txtZip.FontSize = Styling.SmallFont;
 
-			if (orientation == 1)
+			if (orientation == Orientations.Portrait)
 			{
 				// The top margin is only added on screens taller than 480 DIP, which keeps the
 				// form fitting on short screens.
@@ -479,7 +480,7 @@ namespace VelraDor.Pages
 				lblState.WidthRequest = width * 0.15;
 				txtZip.WidthRequest = width * 0.8;
 			}
-			else if (orientation == 2)
+			else if (orientation == Orientations.Landscape)
 			{
 				pnlAddressView.Margin = Styling.NoMargin;
 
@@ -517,7 +518,7 @@ namespace VelraDor.Pages
 				btnAddressSearch.Padding = new Thickness(0, 1);
 			}
 
-			double imgSize = orientation == 1 ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
+			double imgSize = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
 			this.btnListImage.HeightRequest = imgSize;
 			this.btnListLabel.FontSize = Styling.FooterBarTextSize;
 			this.btnListLabel.TextColor = Styling.White;

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using VelraDor.Data;
+using VelraDor.Interfaces;
 using VelraDor.Models;
 using VelraDor.ViewModels;
 using VelraDor.Views;
@@ -73,7 +74,7 @@ namespace VelraDor.Pages
 		#region "UI Interaction and Layout"
 		private void _LayoutElements(int orientation, double fontScale)
 		{
-			if (orientation == 1)
+			if (orientation == Orientations.Portrait)
 				this.row2.Height = new GridLength(Styling.FooterHeightPortrait, GridUnitType.Absolute);
 			else
 				this.row2.Height = new GridLength(Styling.FooterHeightLandscape, GridUnitType.Absolute);
@@ -84,7 +85,7 @@ namespace VelraDor.Pages
 			foldersView.SeparatorVisibility = SeparatorVisibility.Default;
 
 			//Get Smallest possible width given current orientation
-			var smallestWidth = (orientation == 1)
+			var smallestWidth = (orientation == Orientations.Portrait)
 				? App.Device.ScreenHeightDIP
 				: App.Device.ScreenWidthDIP;
 
@@ -96,7 +97,7 @@ namespace VelraDor.Pages
 			lblEmptyFoldersNotice.TextColor = Styling.DarkText;
 
 			//Properly Size Icons
-			var footerIconSize = (orientation == 1)
+			var footerIconSize = (orientation == Orientations.Portrait)
 				? Styling.FooterBarIconSizePortrait
 				: Styling.FooterBarIconSizeLandscape;
 
@@ -131,14 +132,14 @@ namespace VelraDor.Pages
 			btnClearAllLabel.TextColor = Styling.White;
 
 			//Set Footer Bar Size
-			this.row2.Height = new GridLength((orientation == 1 ? Styling.FooterHeightPortrait : Styling.FooterHeightLandscape) + (Styling.IsIPhoneX ? 8 : 0), GridUnitType.Absolute);
+			this.row2.Height = new GridLength((orientation == Orientations.Portrait ? Styling.FooterHeightPortrait : Styling.FooterHeightLandscape) + (Styling.IsIPhoneX ? 8 : 0), GridUnitType.Absolute);
 
 			//iPhone X Layout
 			if (Styling.IsIPhoneX)
 			{
 				// On iPhone X the list is inset by the safe-area insets plus 5 on each side, and
 				// the footer row gets 8 extra points.
-				if (orientation == 1)
+				if (orientation == Orientations.Portrait)
 				{
 					this.foldersView.HorizontalOptions = LayoutOptions.FillAndExpand;
 					this.foldersView.Margin = new Thickness(App.Device.SafeInsets.Left + 5, this.foldersView.Margin.Top, App.Device.SafeInsets.Right + 5, this.foldersView.Margin.Bottom);

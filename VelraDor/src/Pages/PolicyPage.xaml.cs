@@ -120,7 +120,7 @@ namespace VelraDor.Pages
 			// Footer bown navbar layout changes
 			// on rotiation
 
-			if (orientation == 1)
+			if (orientation == Orientations.Portrait)
 			{
 				row1.Height = new GridLength (1, GridUnitType.Star);
 				row2.Height = new GridLength (Styling.FooterHeightPortrait + (needsLayoutTuning ? 8 : 0), GridUnitType.Absolute);
@@ -140,7 +140,7 @@ namespace VelraDor.Pages
 			iconWait.Scale = 0.5;
 
 			var footerBarIconSize = Styling.FooterBarIconSizePortrait;
-			if (orientation != 1)
+			if (orientation != Orientations.Portrait)
 				footerBarIconSize = Styling.FooterBarIconSizeLandscape;
 
 			btnGoBackImage.HeightRequest = footerBarIconSize;

@@ -138,9 +138,9 @@ namespace VelraDor.Pages
             // gets 8 extra units for it.
             bool isIphoneX = (Device.RuntimePlatform == Device.iOS && App.Device.AspectRatio < 0.5);
 
-            // Orientation value 1 picks the portrait footer height and icon size. Any other value
+            // Portrait picks the portrait footer height and icon size. Any other value
             // is handled as landscape.
-            if (orientation == 1)
+            if (orientation == Orientations.Portrait)
 			{
                 this.row1.Height = new GridLength(1, GridUnitType.Star);
                 this.row2.Height = new GridLength(Styling.FooterHeightPortrait + (isIphoneX ? 8 : 0), GridUnitType.Absolute);
@@ -160,17 +160,17 @@ namespace VelraDor.Pages
             this.iconWait.Scale = 0.5;
 
             // Footer
-            this.btnGoBackImage.HeightRequest = orientation == 1 ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
+            this.btnGoBackImage.HeightRequest = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
             this.btnGoBackLabel.FontSize = Styling.FooterBarTextSize;
             this.btnGoBackLabel.TextColor = Styling.White;
             this.btnGoBackLabel.Margin = Styling.FooterBarTextMargin;
 
-            this.btnDoneImage.HeightRequest = orientation == 1 ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
+            this.btnDoneImage.HeightRequest = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
             this.btnDoneLabel.FontSize = Styling.FooterBarTextSize;
             this.btnDoneLabel.TextColor = Styling.White;
             this.btnDoneLabel.Margin = Styling.FooterBarTextMargin;
 
-            this.btnGoForwardImage.HeightRequest = orientation == 1 ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
+            this.btnGoForwardImage.HeightRequest = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
             this.btnGoForwardLabel.FontSize = Styling.FooterBarTextSize;
             this.btnGoForwardLabel.TextColor = Styling.White;
             this.btnGoForwardLabel.Margin = Styling.FooterBarTextMargin;

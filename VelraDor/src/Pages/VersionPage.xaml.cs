@@ -47,8 +47,8 @@ namespace VelraDor.Pages {
             // units of footer height in either orientation.
             bool smallDevice = Device.RuntimePlatform == Device.iOS && App.Device.AspectRatio < 0.5;
             row1.Height = new GridLength(1, GridUnitType.Star);
-            // Orientation 1 picks the portrait footer height, any other value the landscape one.
-            row2.Height = new GridLength((orientation == 1 ? Styling.FooterHeightPortrait + (smallDevice ? 8 : 0) : Styling.FooterHeightLandscape + (smallDevice ? 8 : 0)), GridUnitType.Absolute);
+            // Portrait picks the portrait footer height, any other value the landscape one.
+            row2.Height = new GridLength((orientation == Orientations.Portrait ? Styling.FooterHeightPortrait + (smallDevice ? 8 : 0) : Styling.FooterHeightLandscape + (smallDevice ? 8 : 0)), GridUnitType.Absolute);
 
             // The agency name starts 10% of the screen height down, e.g. 80 DIP on an 800 DIP
             // screen.
@@ -59,7 +59,7 @@ namespace VelraDor.Pages {
             lblDept2.FontSize = Styling.SmallFont;
             lblCopyright.FontSize = Styling.TinyFont;
 
-            double footerIconSize = orientation == 1 ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
+            double footerIconSize = orientation == Orientations.Portrait ? Styling.FooterBarIconSizePortrait : Styling.FooterBarIconSizeLandscape;
             btnDoneImage.HeightRequest = footerIconSize;
             btnDoneLabel.FontSize = Styling.FooterBarTextSize;
             btnDoneLabel.TextColor = Styling.White;
