@@ -190,7 +190,7 @@ namespace VelraDor.Droid.Data
                 // title from any earlier step is still replaced.
                 var result = new DBVersion5.Location() {
                     Title = (base.Title == null || base.Title.Length == 0 ? "Untitled" : base.Title),
-                    IsAddressMatch = Convert.ToBoolean(base.IsAddressMatch),
+                    IsAddressMatch = base.IsAddressMatch,
                     SearchLocation = base.SearchLocation,
                     SearchStreet = base.SearchStreet,
                     SearchCity = base.SearchCity,
@@ -207,8 +207,8 @@ namespace VelraDor.Droid.Data
                     SearchLongitude = base.SearchLongitude,
                     FoundLatitude = base.FoundLatitude,
                     FoundLongitude = base.FoundLongitude,
-                    TaxedAmount = Convert.ToDouble(base.TaxedAmount),
-                    TimeStamp = Convert.ToDateTime(base.TimeStamp),
+                    TaxedAmount = base.TaxedAmount,
+                    TimeStamp = base.TimeStamp,
                     RecordSource = base.RecordSource,
                     RecordState = base.RecordState,
                     MapMarkerLabel = base.MapMarkerLabel,

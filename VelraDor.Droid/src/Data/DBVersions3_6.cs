@@ -225,7 +225,7 @@ namespace VelraDor.Droid.Data
             {
                 var result = new DBVersion4.Location() {
                     Title = (Title == null || Title.Length == 0 ? "Untitled" : Title),
-                    IsAddressMatch = Convert.ToBoolean(IsAddressMatch),
+                    IsAddressMatch = IsAddressMatch,
                     SearchLocation = SearchLocation,
                     SearchStreet = SearchStreet,
                     SearchCity = SearchCity,
@@ -241,8 +241,8 @@ namespace VelraDor.Droid.Data
                     SearchLongitude = SearchLongitude,
                     FoundLatitude = FoundLatitude,
                     FoundLongitude = FoundLongitude,
-                    TaxedAmount = System.Convert.ToDouble(TaxedAmount),
-                    TimeStamp = System.Convert.ToDateTime(TimeStamp),
+                    TaxedAmount = TaxedAmount,
+                    TimeStamp = TimeStamp,
                     RecordSource = RecordSource,
                     RecordState = RecordState,
                     MapMarkerLabel = MapMarkerLabel,

@@ -189,7 +189,7 @@ namespace VelraDor.Droid.Renderers
 
             // Example: unscaled 10, step 3, density 3 gives 0.75 + 0.10 = 0.85, so the size is
             // 18.5.
-            double correctionPercent = (((double)breakPointRatio * 0.25d) + ((appScale - 1) * .05d));
+            double correctionPercent = ((breakPointRatio * 0.25d) + ((appScale - 1) * .05d));
             float correctedScale = (float)(unscaledSize + (unscaledSize * correctionPercent));
 
             return correctedScale;

@@ -46,7 +46,7 @@ namespace VelraDor.Droid.Services {
         public Tuple<int, int> Resolution {
             get {
                 var metrics = MainActivity.Instance.Resources.DisplayMetrics;
-                return new Tuple<int, int>((int)(float)metrics.WidthPixels, (int)(float)metrics.HeightPixels);
+                return new Tuple<int, int>(metrics.WidthPixels, metrics.HeightPixels);
             }
         }
         public double Density { get { return MainActivity.Instance.Resources.DisplayMetrics.Density; } }

@@ -161,7 +161,7 @@ namespace VelraDor.Droid.Services {
                         var btnType = btn.GetType();
                         
                         if (btnType == typeof(AndroidX.Legacy.Widget.Space)) {
-                            ((AndroidX.Legacy.Widget.Space)btn).Visibility = ViewStates.Gone;
+                            btn.Visibility = ViewStates.Gone;
                         } else if (btnType == typeof(AndroidX.AppCompat.Widget.AppCompatButton)) {
                             var b = (AndroidX.AppCompat.Widget.AppCompatButton)btn;
 

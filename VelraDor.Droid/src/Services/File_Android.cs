@@ -325,10 +325,7 @@ namespace VelraDor.Droid.Services
         {
 			// The Documents property is re-evaluated here, so it may create the folder as a side
 			// effect.
-			string strFileSaveLocation = "";
-			strFileSaveLocation = Documents + filename;
-
-			return "Save To " + strFileSaveLocation;
+			return "Save To " + Documents + filename;
         }
 	}
 }

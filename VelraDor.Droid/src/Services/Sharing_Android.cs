@@ -36,8 +36,6 @@ namespace VelraDor.Droid.Services
             // failure in the query is logged and the answer is false.
             get
             {
-                bool boolCanSendMessage = false;
-
                 // SENDTO with a bare mailto: URI matches only mail apps, not every app that
                 // accepts plain text.
                 Intent emailIntent = new Intent(Intent.ActionSendto);
@@ -67,7 +65,7 @@ namespace VelraDor.Droid.Services
                 }
 
                 // This is only reached when the query found nothing or threw.
-                return boolCanSendMessage;
+                return false;
             }
         }
 

@@ -110,7 +110,7 @@ namespace VelraDor.Pages
                 return;
             }
 
-            var page = new CalculatePage() as Page;
+            var page = new CalculatePage();
             // Reloads when the calculator closes so new totals appear. Once the rate is current,
             // the title is re-enabled with "Save", overriding the "Edit" state _LoadData sets for
             // titled locations.

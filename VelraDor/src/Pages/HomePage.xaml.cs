@@ -424,7 +424,7 @@ namespace VelraDor.Pages
 			var alerts = ServiceManager.ServiceAlerts;
 			if ((alerts == null) || (alerts.Count < 1) || (!ServiceManager.ServiceAlertsEnabled))
 			{
-				this.alertsRow.Height = (double)0;
+				this.alertsRow.Height = 0;
 				this.lblServiceAlerts.Text = "";
 			}
 			else

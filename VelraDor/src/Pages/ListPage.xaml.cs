@@ -79,7 +79,7 @@ namespace VelraDor.Pages
 			else
 				this.row2.Height = new GridLength(Styling.FooterHeightLandscape, GridUnitType.Absolute);
 
-			(foldersView as BindableObject).SetValue(BackgroundColorProperty, Styling.WindowBackground);
+			foldersView.SetValue(BackgroundColorProperty, Styling.WindowBackground);
 			foldersView.RowHeight = _CalculateRowHeight();
 			foldersView.SeparatorColor = Styling.TabGrey;
 			foldersView.SeparatorVisibility = SeparatorVisibility.Default;

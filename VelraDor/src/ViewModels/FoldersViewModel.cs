@@ -177,12 +177,8 @@ namespace VelraDor.ViewModels
 
             LocationGroup groupItem = null;
 
-            var counter = 0;
-
             foreach (Location l in locations)
             {
-                counter += 1;
-
                 // If this is a new group of months, create a new group
                 if (l.MonthYear != groupItem?.Title)
                 {
@@ -344,7 +340,7 @@ namespace VelraDor.ViewModels
 
             // Toggles: if nothing is selected, select everything; if anything is selected, clear
             // everything.
-            var selected = (!AnyItemSelected) ? true : false;
+            var selected = !AnyItemSelected;
 
             foreach (LocationGroup saveGroup in SavedLocations)
             {

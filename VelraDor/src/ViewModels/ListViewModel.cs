@@ -122,10 +122,8 @@ namespace VelraDor.ViewModels
          // A new collection is built on each refresh rather than edited in place, so the list view
          // is given the new instance as its source below.
          SavedLocations = new ObservableCollection<SelectedListItem<Location>>();
-         int index = 0;
          foreach (Location rec in locations)
          {
-            index++;
             // Every record loaded here is tagged as coming from the saved list, whatever it held
             // before.
             rec.RecordSource = Location.LocationRecordSource.List;
