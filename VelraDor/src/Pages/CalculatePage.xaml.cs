@@ -6,7 +6,7 @@ using VelraDor.Interfaces;
 namespace VelraDor.Pages {
     public partial class CalculatePage : ContentPage {
 
-        private const int PortraitOrientation = 1;
+        private const int PortraitOrientation = Orientations.Portrait;
 
         private double OriginalTaxedAmt;
 
